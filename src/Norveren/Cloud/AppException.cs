@@ -1,0 +1,9 @@
+namespace Norveren.Cloud
+{
+	public class AppException
+	{
+		public AppException()
+		{
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using Norveren;
+using Norveren.Event;
+
+public class SoundVolumeControlComponent : SceneComponent {
+		void Awake () {
+		}
+
+		void Start () {
+				if (_IsAudioSourceComponentExist()) {
+						_SetVolume();
+				}
+
+				SoundManager.GetInstanse().AddListener("on_change_sound", _OnChangeSound);
+		}
+
+		void OnDestroy() 
+		{
+				SoundManager.GetInstanse().RemoveListener("on_change_sound", _OnChangeSound);
+		}
+
+		private void _OnChangeSound(GameEvent evt) {
+				int value = (int)evt.Target;
+
+				if (_IsAudioSourceComponentExist()) {
+						GetComponent<AudioSource>().volume = value;
+				}
+		}
+
+		private void _SetVolume() {
+				if (_IsAudioSourceComponentExist()) {
+						GetComponent<AudioSource>().volume = SoundManager.GetInstanse().soundsVolume;
+				}
+		}
+
+		private bool _IsAudioSourceComponentExist() {
+				try {
+						return GetComponent<AudioSource>() != null;
+				}
+				catch {
+						return false;
+				}
+		}
+}
