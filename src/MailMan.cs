@@ -14,8 +14,8 @@ public class MailMan : SceneComponent
 
     public const float DISTANCE_ONE_INTERPOLATE = 50;
     /// <summary>
-    /// Each frame advances velocity times 0.02 units, so the default speed of 15 moves 0.3 units
-    /// per frame, tied to frame rate.
+    /// Each frame advances velocity times 0.02 units times Time.timeScale, so the default speed of
+    /// 15 moves 0.3 units per frame, tied to frame rate, and a time scale of 0 holds the van.
     /// </summary>
     public const float COEF_SPEED_INTERPOLATE = 0.02f;
     public const float DELTA_VELOCITY = 0.25f;
@@ -70,7 +70,7 @@ public class MailMan : SceneComponent
         // step every frame.
         float perc = currentLerpTime / lerpTime;
 
-        Vector3 newPosition = transform.localPosition + COEF_SPEED_INTERPOLATE * velocity * Vector3.right;
+        Vector3 newPosition = transform.localPosition + COEF_SPEED_INTERPOLATE * velocity * Time.timeScale * Vector3.right;
         transform.localPosition = Vector3.Lerp(transform.localPosition, newPosition, perc);
 
         if (_isTimeToDecreaseVelocity)

@@ -580,7 +580,7 @@ public class MainController : Controller
 
 	public void OnClickWatchVideoAdButton()
 	{
-		_adColonyComponent.PlayAdvertisingVideo();
+		_adColonyComponent.PlayAdvertisingVideo(false, false);
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using Norveren.Event;
 using Norveren;
 using System.Collections;
-using Norveren.Animation;
 using System.Collections.Generic;
 
 /// <summary>

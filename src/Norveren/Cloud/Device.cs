@@ -81,9 +81,9 @@ namespace Norveren.Cloud
 				public void PushMessage(string recipientId, string message, ApiClient.HandlerPostReceive OnPush)
 				{
 						var parameters = new Dictionary<string, object>();
-						var objectParameters = new Dictionary<string, object> (); 
+						var objectParameters = new List<KeyValuePair<string, object>> (); 
 					
-						objectParameters.Add("message", System.Uri.EscapeDataString(message));
+						objectParameters.Add(new KeyValuePair<string, object>("message", System.Uri.EscapeDataString(message)));
 
 						parameters.Add("recipient", recipientId);
 						parameters.Add("object", objectParameters);

@@ -1,5 +1,5 @@
 using Norveren.Event;
-using Norveren.Shop;
+using Product = Norveren.Cloud.Shop.Product;
 using MiniJSON;
 using System;
 using System.Collections.Generic;

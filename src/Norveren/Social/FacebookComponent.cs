@@ -1,0 +1,12 @@
+using Facebook.Unity;
+
+namespace Norveren.Social
+{
+    public class FacebookComponent : SocialComponent
+    {
+        public override void Init()
+        {
+            FB.Init();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Norveren.Social
+{
+    public class GameCenterComponent : SocialComponent
+    { }
+}

@@ -1,0 +1,8 @@
+namespace Norveren.Social
+{
+    public class SocialComponent : NorverenMonoBehaviour
+    {
+        public virtual void Init()
+        { }
+    }
+}
