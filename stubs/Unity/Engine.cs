@@ -34,6 +34,7 @@ namespace UnityEngine
 
 		public static int frameCount { get; private set; }
 		public static int loadedLevel { get; private set; }
+		public static int loadCount { get; private set; }
 		public static string loadedLevelName { get { return _scenes[loadedLevel].Key; } }
 
 		/// <summary>The live objects of the loaded scene and the ones kept across loads.</summary>
@@ -65,6 +66,7 @@ namespace UnityEngine
 				DestroyNow(go);
 			}
 			loadedLevel = index;
+			loadCount++;
 			_building++;
 			List<Component> before = _components.ToList();
 			try { _scenes[index].Value(); }

@@ -15,6 +15,7 @@ public static class AdColony
 
     public static void Configure(string appVersion, string appId, params string[] zoneIds)
     {
+        _zones.Clear();
         if (zoneIds != null)
             foreach (string zone in zoneIds)
                 if (zone != null) _zones.Add(zone);
