@@ -59,13 +59,9 @@ public class SecondModeTests
 			Assert.All(Engine.Objects.Where(o => o.GetComponent<GameItem>() != null), o => Assert.NotNull(o.GetComponent<Package>()));
 			GameItem package = play.NextItem();
 			float lane = _NearestLane(package.transform.position.z);
-			if (lane == Scenes.LANE_CENTER)
-			{
-				play.Do("swipe right");
-			}
-			play.Do("swipe right");
+			play.Do(lane == Scenes.LANE_RIGHT ? "swipe left" : "swipe right");
 			play.Do("frames 20");
-			Assert.Equal(lane == Scenes.LANE_RIGHT ? "centre" : "right", Commands.Lane(play.Van.transform.localPosition.z));
+			Assert.Equal(lane == Scenes.LANE_RIGHT ? "left" : "right", Commands.Lane(play.Van.transform.localPosition.z));
 			play.Until(() => play.Text("ScoreLabel") == "1");
 			Assert.Equal(15.5f, play.Van.GetVelocity());
 			Assert.False(play.Shown("ContinueWindow"));

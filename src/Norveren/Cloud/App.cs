@@ -137,7 +137,7 @@ namespace Norveren.Cloud
 								if (code == (int)ApiError.AUTH_INCORRECT_LOGIN) {
 									
 										Debug.Log("_HandlerError::Call [OnCloudFailure] " + _instance);
-										if (_instance.OnCloudFailure != null) _instance.OnCloudFailure();
+										_instance.OnCloudFailure();
 								}
 						};
 

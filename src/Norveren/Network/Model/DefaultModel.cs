@@ -57,7 +57,18 @@ namespace Norveren.Network.Model
                 return;
             }
 
-            _socket.EndReceive(ar);
+            // A receive that CloseConnection ends reads nothing, or throws once the socket is closed.
+            try
+            {
+                if (_socket.EndReceive(ar) == 0)
+                {
+                    return;
+                }
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             Debug.Log("DefaultModel::OnReceive [" + receiveResult + "]");
 
