@@ -107,6 +107,10 @@ public class MainSceneTests
 		{
 			play.Do("click WatchVideoButton");
 			Assert.False(play.Shown("ContinueWindow"));
+			MeshRenderer car = play.Find("PostCar").GetComponent<MeshRenderer>();
+			Assert.False(car.enabled);
+			play.Do("frames 15");
+			Assert.True(car.enabled);
 			play.PassNextMailbox();
 			Assert.False(play.Shown("ContinueWindow"));
 			play.Do("frames 200");
