@@ -615,7 +615,5 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public static bool IsVisible(Renderer renderer) { return _visible.Contains(renderer); }
 	}
 }

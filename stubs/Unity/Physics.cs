@@ -106,7 +106,6 @@ namespace UnityEngine
 
 	public class Renderer : Behaviour
 	{
-		public bool isVisible { get { return Engine.IsVisible(this); } }
 	}
 
 	public class MeshRenderer : Renderer
