@@ -159,12 +159,16 @@ public static class Program
 		bool connected = false;
 		string received = null;
 		model.AddListener("OnConnect", e => connected = true);
-		model.AddListener("OnReceive", e => received = ((string)e.Target).TrimEnd('\0'));
+		model.AddListener("OnReceive", e => received = (string)e.Target);
 		model.Connect("127.0.0.1", port + 1);
 		Pump(() => connected);
-		model.SendMessage("hello from the van");
-		Pump(() => received != null);
-		Console.WriteLine("DefaultModel received -> " + received);
+		foreach (string message in new[] { "hello from the van", "hi" })
+		{
+			received = null;
+			model.SendMessage(message);
+			Pump(() => received != null);
+			Console.WriteLine("DefaultModel received -> " + received);
+		}
 		model.RemoveAllListener("OnReceive");
 		model.CloseConnection();
 		return 0;

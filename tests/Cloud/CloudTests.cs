@@ -229,12 +229,16 @@ public class CloudTests : IDisposable
 		bool connected = false;
 		string received = null;
 		model.AddListener("OnConnect", e => connected = true);
-		model.AddListener("OnReceive", e => received = ((string)e.Target).TrimEnd('\0'));
+		model.AddListener("OnReceive", e => received = (string)e.Target);
 		model.Connect("127.0.0.1", _server.Port + 1);
 		Assert.True(Pump(() => connected));
-		model.SendMessage("hello");
+		model.SendMessage("a longer first message");
 		Assert.True(Pump(() => received != null));
-		Assert.Equal("hello^", received);
+		Assert.Equal("a longer first message^", received);
+		received = null;
+		model.SendMessage("short");
+		Assert.True(Pump(() => received != null));
+		Assert.Equal("short^", received);
 		model.CloseConnection();
 		Thread.Sleep(100);
 	}

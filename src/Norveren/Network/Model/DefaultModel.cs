@@ -50,22 +50,24 @@ namespace Norveren.Network.Model
 
         public virtual void OnReceive(IAsyncResult ar)
         {
-            string receiveResult = Encoding.UTF8.GetString(bytesToReceive);
-
-            if (!receiveResult.Contains(SEPARATOR))
-            {
-                return;
-            }
-
             // A receive that CloseConnection ends reads nothing, or throws once the socket is closed.
+            int count;
             try
             {
-                if (_socket.EndReceive(ar) == 0)
+                count = _socket.EndReceive(ar);
+                if (count == 0)
                 {
                     return;
                 }
             }
             catch (Exception)
+            {
+                return;
+            }
+
+            string receiveResult = Encoding.UTF8.GetString(bytesToReceive, 0, count);
+
+            if (!receiveResult.Contains(SEPARATOR))
             {
                 return;
             }
