@@ -32,8 +32,6 @@ namespace CloudStandIn
 		readonly object _lock = new object();
 		readonly List<Account> _users = new List<Account>();
 		readonly HashSet<string> _sessions = new HashSet<string>();
-		readonly List<Dictionary<string, object>> _pushes = new List<Dictionary<string, object>>();
-		readonly List<TcpClient> _open = new List<TcpClient>();
 		string _appId, _appSecret;
 		JsonElement _data;
 		TcpListener _http, _socket;
@@ -58,13 +56,6 @@ namespace CloudStandIn
 			return server;
 		}
 
-		public void Stop()
-		{
-			_http.Stop();
-			_socket.Stop();
-			lock (_open) foreach (TcpClient client in _open) client.Close();
-		}
-
 		void Loop(TcpListener listener, Action<TcpClient> serve)
 		{
 			new Thread(() =>
@@ -74,12 +65,11 @@ namespace CloudStandIn
 					TcpClient client;
 					try { client = listener.AcceptTcpClient(); }
 					catch { return; } // stopped
-					lock (_open) _open.Add(client);
 					new Thread(() =>
 					{
 						try { serve(client); }
 						catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException) { }
-						finally { lock (_open) _open.Remove(client); client.Close(); }
+						finally { client.Close(); }
 					}) { IsBackground = true }.Start();
 				}
 			}) { IsBackground = true }.Start();
@@ -273,7 +263,6 @@ namespace CloudStandIn
 					if (recipient == null) return Error(NOT_FOUND, "No user " + Param("recipient"));
 					var push = Reply("id", (_nextId++).ToString(), "id_user", owner.Id, "recipient", recipient.Id,
 						"devices", recipient.Devices.Count, "object", Reply("message", Param("object[message]")));
-					_pushes.Add(push);
 					Console.WriteLine("CloudServer: push to user " + recipient.Id + " (" + recipient.Devices.Count + " devices): " + Param("object[message]"));
 					return Reply("item", push);
 			}

@@ -260,11 +260,7 @@ namespace UnityEngine
 			}
 			try
 			{
-				object result = method.Invoke(target, args);
-				if (result is IEnumerator)
-				{
-					StartCoroutine((MonoBehaviour)target, (IEnumerator)result);
-				}
+				method.Invoke(target, args);
 			}
 			catch (TargetInvocationException e)
 			{
@@ -456,8 +452,7 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine coroutine = new Coroutine { owner = owner };
-			coroutine.stack.Push(routine);
+			Coroutine coroutine = new Coroutine { owner = owner, routine = routine };
 			_coroutines.Add(coroutine);
 			_Resume(coroutine);
 			return coroutine;
@@ -485,34 +480,23 @@ namespace UnityEngine
 			c.resumeFrame = frameCount;
 			c.resumeTime = 0f;
 			c.www = null;
-			while (c.stack.Count > 0)
+			bool running;
+			try { running = c.routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e); c.done = true; return; }
+			if (!running)
 			{
-				IEnumerator routine = c.stack.Peek();
-				bool running;
-				try { running = routine.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e); c.done = true; return; }
-				if (!running)
-				{
-					c.stack.Pop();
-					continue;
-				}
-				object yielded = routine.Current;
-				if (yielded is WaitForSeconds)
-				{
-					c.resumeTime = Time.time + ((WaitForSeconds)yielded).seconds;
-				}
-				else if (yielded is WWW)
-				{
-					c.www = (WWW)yielded;
-				}
-				else if (yielded is IEnumerator)
-				{
-					c.stack.Push((IEnumerator)yielded);
-					continue;
-				}
+				c.done = true;
 				return;
 			}
-			c.done = true;
+			object yielded = c.routine.Current;
+			if (yielded is WaitForSeconds)
+			{
+				c.resumeTime = Time.time + ((WaitForSeconds)yielded).seconds;
+			}
+			else if (yielded is WWW)
+			{
+				c.www = (WWW)yielded;
+			}
 		}
 
 		private static List<Collider> _LiveColliders()
@@ -574,7 +558,6 @@ namespace UnityEngine
 				{
 					nearest = distance;
 					hit.collider = c;
-					hit.distance = distance;
 				}
 			}
 			return hit.collider != null;

@@ -80,8 +80,6 @@ namespace UnityEngine
 
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -183,7 +181,7 @@ namespace UnityEngine
 
 	public class Coroutine
 	{
-		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal MonoBehaviour owner;
 		internal float resumeTime;
 		internal int resumeFrame;
@@ -211,7 +209,7 @@ namespace UnityEngine
 		public Quaternion localRotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
-		public Transform parent { get { return _parent; } set { SetParent(value, true); } }
+		public Transform parent { get { return _parent; } }
 		public Transform root { get { return _parent == null ? this : _parent.root; } }
 		public int childCount { get { return children.Count; } }
 

@@ -23,7 +23,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None,
 		Alpha1,
 		O,
 		Mouse0
@@ -68,7 +67,6 @@ namespace UnityEngine
 
 		public static int GetInt(string key, int defaultValue = 0) { return _values.ContainsKey(key) && _values[key] is int ? (int)_values[key] : defaultValue; }
 		public static float GetFloat(string key, float defaultValue = 0f) { return _values.ContainsKey(key) && _values[key] is float ? (float)_values[key] : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return _values.ContainsKey(key) && _values[key] is string ? (string)_values[key] : defaultValue; }
 		public static void SetInt(string key, int value) { _values[key] = value; }
 		public static void SetFloat(string key, float value) { _values[key] = value; }
 		public static void SetString(string key, string value) { _values[key] = value; }
@@ -139,11 +137,8 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		public string lastTrigger;
-
 		public void SetTrigger(string trigger)
 		{
-			lastTrigger = trigger;
 			Debug.Log(string.Format("[{0}] animation {1}", name, trigger));
 		}
 	}

@@ -38,6 +38,7 @@ public class CloudTests : IDisposable
 			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + _server.Port);
 		}
 		Engine.Reset();
+		GoogleAnalyticsV4.SentHits.Clear();
 		App.GetInstance()?.Reset();
 	}
 

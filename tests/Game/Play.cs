@@ -17,6 +17,7 @@ public class Play : IDisposable
 	public Play(string scene = "Main", Action saved = null)
 	{
 		Engine.Reset();
+		GoogleAnalyticsV4.SentHits.Clear();
 		UnityEngine.Random.InitState(7);
 		Console.SetOut(_output);
 		if (saved != null)

@@ -75,16 +75,15 @@ public class EventTests : IDisposable
 	[Fact]
 	public void TheFirstControllerOfTheLoadedSceneIsTheInstance()
 	{
-		SceneController first = null, second = null, next = null;
+		SceneController first = null, next = null;
 		Engine.RegisterScene("One", () =>
 		{
 			first = new GameObject("First").AddComponent<SceneController>();
-			second = new GameObject("Second").AddComponent<SceneController>();
+			new GameObject("Second").AddComponent<SceneController>();
 		});
 		Engine.RegisterScene("Two", () => next = new GameObject("Next").AddComponent<SceneController>());
 		Engine.LoadScene("One");
 		Assert.Same(first, SceneController.GetInstance());
-		Assert.NotNull(second);
 		Application.LoadLevel("Two");
 		Engine.Step();
 		Assert.Same(next, SceneController.GetInstance());
