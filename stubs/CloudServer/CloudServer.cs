@@ -62,9 +62,7 @@ namespace CloudStandIn
 			{
 				while (true)
 				{
-					TcpClient client;
-					try { client = listener.AcceptTcpClient(); }
-					catch { return; } // stopped
+					TcpClient client = listener.AcceptTcpClient();
 					new Thread(() =>
 					{
 						try { serve(client); }
