@@ -227,10 +227,11 @@ public class CloudTests : IDisposable
 	public void SocketModelGetsItsMessageBack()
 	{
 		var model = new DefaultModel();
-		bool connected = false;
+		bool connected = false, offMainThread = false;
 		string received = null;
+		int mainThread = Environment.CurrentManagedThreadId;
 		model.AddListener("OnConnect", e => connected = true);
-		model.AddListener("OnReceive", e => received = (string)e.Target);
+		model.AddListener("OnReceive", e => { received = (string)e.Target; offMainThread |= Environment.CurrentManagedThreadId != mainThread; });
 		model.Connect("127.0.0.1", _server.Port + 1);
 		Assert.True(Pump(() => connected));
 		model.SendMessage("a longer first message");
@@ -240,8 +241,28 @@ public class CloudTests : IDisposable
 		model.SendMessage("short");
 		Assert.True(Pump(() => received != null));
 		Assert.Equal("short^", received);
+		// Longer than the receive buffer, with a two-byte character across its end.
+		string longMessage = string.Concat(Enumerable.Repeat("für die Post, ", 40));
+		received = null;
+		model.SendMessage(longMessage);
+		Assert.True(Pump(() => received != null));
+		Assert.Equal(longMessage + "^", received);
+		Assert.False(offMainThread);
 		model.CloseConnection();
 		Thread.Sleep(100);
+
+		var refused = new DefaultModel();
+		bool refusedConnected = false;
+		refused.AddListener("OnConnect", e => refusedConnected = true);
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		refused.Connect("127.0.0.1", closedPort);
+		Thread.Sleep(300);
+		Engine.Step();
+		Assert.False(refusedConnected);
+		refused.CloseConnection();
 	}
 
 	[Fact] // 33

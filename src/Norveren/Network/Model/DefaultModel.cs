@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,10 +20,22 @@ namespace Norveren.Network.Model
         private byte[] bytesToSend = new byte[512];
         private byte[] bytesToReceive = new byte[512];
 
+        // A message longer than the buffer comes in pieces; the decoder keeps a character split
+        // between two of them.
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+        private string _receivedText = string.Empty;
+
+        // Socket callbacks run on worker threads; their events wait here for the main thread.
+        private readonly Queue<KeyValuePair<string, GameEvent>> _pendingEvents = new Queue<KeyValuePair<string, GameEvent>>();
+        private GameObject _dispatchObject;
 
         public DefaultModel()
         {
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            _dispatchObject = new GameObject("DefaultModel");
+            GameObject.DontDestroyOnLoad(_dispatchObject);
+            _dispatchObject.AddComponent<MainThreadDispatcher>().model = this;
         }
 
         public void Connect(string host, int port)
@@ -32,7 +45,8 @@ namespace Norveren.Network.Model
             _host = host;
             _port = port;
 
-            IPAddress hostIpAddress = Dns.GetHostAddresses(_host)[0];
+            // The socket is IPv4, so the host's first IPv4 address.
+            IPAddress hostIpAddress = Array.Find(Dns.GetHostAddresses(_host), address => address.AddressFamily == AddressFamily.InterNetwork);
             IPEndPoint endPoint = new IPEndPoint(hostIpAddress, _port);
 
             _socket.BeginConnect(endPoint, new AsyncCallback(this.OnConnect), null);
@@ -42,10 +56,20 @@ namespace Norveren.Network.Model
         {
             Debug.Log("DefaultModel::OnConnect");
 
+            try
+            {
+                _socket.EndConnect(data);
+            }
+            catch (SocketException exception)
+            {
+                Debug.Log("DefaultModel: OnConnect Error [" + exception.Message + "]");
+                return;
+            }
+
             _StartReceiving();
 
             GameEvent e = new GameEvent(this);
-            Dispatch("OnConnect", e);
+            _DispatchOnMainThread("OnConnect", e);
         }
 
         public virtual void OnReceive(IAsyncResult ar)
@@ -65,17 +89,22 @@ namespace Norveren.Network.Model
                 return;
             }
 
-            string receiveResult = Encoding.UTF8.GetString(bytesToReceive, 0, count);
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(count)];
+            string receiveResult = _receivedText + new string(chars, 0, _decoder.GetChars(bytesToReceive, 0, count, chars, 0));
 
             if (!receiveResult.Contains(SEPARATOR))
             {
+                _receivedText = receiveResult;
+                _StartReceiving();
                 return;
             }
+
+            _receivedText = string.Empty;
 
             Debug.Log("DefaultModel::OnReceive [" + receiveResult + "]");
 
             GameEvent evt = new GameEvent(receiveResult);
-            Dispatch("OnReceive", evt);
+            _DispatchOnMainThread("OnReceive", evt);
 
             _StartReceiving();
         }
@@ -120,8 +149,42 @@ namespace Norveren.Network.Model
         public void CloseConnection()
         {
             Debug.Log("CLOSE CONNECTION");
-            _socket.Shutdown(SocketShutdown.Both);
+            if (_IsConnectionActive())
+            {
+                _socket.Shutdown(SocketShutdown.Both);
+            }
             _socket.Close();
+            GameObject.Destroy(_dispatchObject);
+        }
+
+        private void _DispatchOnMainThread(string type, GameEvent evt)
+        {
+            lock (_pendingEvents)
+            {
+                _pendingEvents.Enqueue(new KeyValuePair<string, GameEvent>(type, evt));
+            }
+        }
+
+        private class MainThreadDispatcher : MonoBehaviour
+        {
+            public DefaultModel model;
+
+            private void Update()
+            {
+                while (true)
+                {
+                    KeyValuePair<string, GameEvent> next;
+                    lock (model._pendingEvents)
+                    {
+                        if (model._pendingEvents.Count == 0)
+                        {
+                            return;
+                        }
+                        next = model._pendingEvents.Dequeue();
+                    }
+                    model.Dispatch(next.Key, next.Value);
+                }
+            }
         }
     }
 }
