@@ -61,12 +61,13 @@ public class AnaliticManager : SceneComponent
 	}
 
 	/// <summary>
-	/// Only the controller listeners are removed; the SoundManager listeners stay on the persistent
-	/// sound instance.
+	/// The SoundManager listeners are removed too, since the sound instance outlives the scene.
 	/// </summary>
 	void OnDestroy()
     {
         _controller.RemoveListener("on_finished_level", _OnFinishLevel);
         _controller.RemoveListener("on_share", _OnShare);
+        _soundManager.RemoveListener(SoundManager.EVENT_ON_MUSIC_SWITCH, _OnMusicSwitch);
+        _soundManager.RemoveListener(SoundManager.EVENT_ON_SOUND_SWITCH, _OnSoundSwitch);
     }
 }

@@ -28,12 +28,10 @@ public class BouncingComponent : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
         // Each finished callback starts the reverse leg, so the arrow keeps swinging between x 20
-        // and x 35. Both calls here tween the same arrow.
+        // and x 35. Each arrow starts with one leg, away from its start position.
         TweenPosition.Begin(_firstStepArrow, ARROW_MOVE_DURATION, _firstArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveFirstArrow));
-        TweenPosition.Begin(_firstStepArrow, ARROW_MOVE_DURATION, _firstArrowStartPosition).AddOnFinished(new EventDelegate.Callback(_OnStartMoveFirstArrow));
 
         // The second arrow swings between x -20 and x -35 at y -290, mirroring the first arrow.
-        TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondArrowStartPosition).AddOnFinished(new EventDelegate.Callback(_OnStartMoveSecondArrow));
         TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondtArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveSecondArrow));
 
          

@@ -83,6 +83,12 @@ public class MailMan : SceneComponent
             // Lerp factor grows with elapsed time, about 0.1 per second, so speed returns to
             // default within roughly ten seconds.
             velocity = Mathf.Lerp(velocity, DEFAULT_VELOCITY, _currentTimeForDecreaseVelocity * DECREASE_VELOCITY_OFFSET);
+
+            if (_currentTimeForDecreaseVelocity >= MAX_TIME_DECREASE_VELOCITY)
+            {
+                _isTimeToDecreaseVelocity = false;
+                _currentTimeForDecreaseVelocity = 0;
+            }
         }
     }
 
@@ -93,8 +99,7 @@ public class MailMan : SceneComponent
 
 	public void SmoothDecreasVelocityToDefault ()
     {
-        // Once set this flag is never cleared here, so later speed gains also drain back toward
-        // default.
+        // Update clears the flag once the speed is back at default, so later speed gains stay.
         _isTimeToDecreaseVelocity = true;
         
     }

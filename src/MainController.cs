@@ -597,7 +597,7 @@ public class MainController : Controller
 		_continueWindow.SetActive(false);
 		_ActivatePapers(true);
 		scoresLabel.gameObject.SetActive(true);
-		shareButton.gameObject.SetActive(true);
+		shareButton.gameObject.SetActive(false);
 		pauseButton.gameObject.SetActive(true);
 		_soundManager.ProceedMusic();
 		// Gives 100 spare misses; _DisableGodMode resets to one after TIME_TO_RESET_GAME seconds.

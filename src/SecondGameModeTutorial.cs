@@ -93,6 +93,7 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
         {
             _stepOneLabel.SetActive(false);
         }
+        _controller.ActivateUIAfterTutorial();
         Time.timeScale = 1;
     }
 

@@ -176,6 +176,9 @@ public class MainSceneTests
 			play.Do("frames 60");
 			Assert.False(play.Shown("StepOneLabel"));
 			Assert.True(play.Shown("ScoreLabel"));
+			play.Do("click PauseButton");
+			play.Do("click SoundButton");
+			Assert.Single(GoogleAnalyticsV4.SentHits, h => h.Contains("DisableSound"));
 		}
 	}
 
@@ -289,7 +292,9 @@ public class MainSceneTests
 		using (Play play = new Play())
 		{
 			Transform arrow = play.Find("FirstArrow").transform;
-			play.Do("frames 45");
+			play.Do("frames 15");
+			Assert.Equal(27.5f, arrow.localPosition.x, 1);
+			play.Do("frames 30");
 			float x = arrow.localPosition.x;
 			play.Do("frames 16");
 			Assert.Equal("60", play.Text("FPS"));

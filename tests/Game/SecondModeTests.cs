@@ -37,6 +37,7 @@ public class SecondModeTests
 			Assert.Equal(0f, Time.timeScale);
 			play.Do("tap");
 			Assert.Equal(1f, Time.timeScale);
+			Assert.True(play.Shown("ScoreLabel") && play.Shown("PauseButton"));
 			play.Until(() => play.Shown("StepTwoLabel"));
 			play.Do("tap");
 			Assert.True(play.Shown("StepTwoLabel"));
