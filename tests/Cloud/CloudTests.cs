@@ -72,8 +72,6 @@ public class CloudTests : IDisposable
 	static void Connect()
 	{
 		Assert.Null(Call(cb => App.Connect(AppId, Secret, cb)));
-		// The app handles a refused login or token; App.Api calls this on every such answer.
-		App.GetInstance().OnCloudFailure += () => { };
 	}
 
 	static CloudUser NewUser(out string login)
@@ -97,11 +95,14 @@ public class CloudTests : IDisposable
 		App.GetInstance().Reset();
 		Connect();
 
-		bool failed = false;
-		App.GetInstance().OnCloudFailure += () => failed = true;
+		// Nobody listens to OnCloudFailure yet: the answer still comes.
 		var answer = (Dictionary<string, object>)Call(cb => App.Api(ApiClient.SERVER_URL + "/user/1/storage/all/",
 			new Dictionary<string, object> { { "token", "bad" } }, (result, post) => post(result), cb));
 		Assert.Equal((long)ApiError.AUTH_INCORRECT_LOGIN, ((Dictionary<string, object>)answer["error"])["code"]);
+		bool failed = false;
+		App.GetInstance().OnCloudFailure += () => failed = true;
+		Call(cb => App.Api(ApiClient.SERVER_URL + "/user/1/storage/all/",
+			new Dictionary<string, object> { { "token", "bad" } }, (result, post) => post(result), cb));
 		Assert.True(failed);
 		string sig = App.GetInstance().GetApiClient().GetMd5Hash(AppId + "token=bad" + Secret);
 		Assert.Contains("/user/1/storage/all/?&token=bad&sig=" + sig + "&sid=", _server.LastRequest);
@@ -127,13 +128,19 @@ public class CloudTests : IDisposable
 		string otherLogin;
 		CloudUser other = NewUser(out otherLogin);
 		var profile = new Profile(NewUser());
-		Call(cb => profile.Set(new List<KeyValuePair<string, object>> { Pair("first_name", "Paula"), Pair("last_name", "Post"), Pair("name", "PaulaP") }, cb));
-		Assert.Equal("PaulaP", profile.GetName());
+		Call(cb => profile.Set(new List<KeyValuePair<string, object>> { Pair("first_name", "Paula"), Pair("last_name", "Post"), Pair("name", "Paula & Co") }, cb));
+		Assert.Equal("Paula & Co", profile.GetName());
 		var own = (Dictionary<string, object>)Call(cb => profile.Get("", cb));
 		Assert.Equal("Paula", own["first_name"]);
 		Assert.Equal("Post", profile.GetLastName());
 		var theirs = (Dictionary<string, object>)Call(cb => profile.Get(other.GetId(), cb));
 		Assert.Equal(otherLogin, theirs["name"]);
+		// Without a callback.
+		profile.Set(new List<KeyValuePair<string, object>> { Pair("last_name", "Parcel") });
+		Settle();
+		profile.Get();
+		Settle();
+		Assert.Equal("Parcel", profile.GetLastName());
 	}
 
 	[Fact] // 26
@@ -151,6 +158,8 @@ public class CloudTests : IDisposable
 		Friends.Remove(user, int.Parse(friend.GetId()));
 		Settle();
 		Assert.Empty((List<Friends.InfoFriend>)Call(cb => Friends.Load(user, cb)));
+		Friends.Load(user);
+		Settle();
 	}
 
 	[Fact] // 27
@@ -182,6 +191,10 @@ public class CloudTests : IDisposable
 		Assert.Null(Call(cb => storage.Get("gems", cb)));
 		var all = (List<Shop.Product>)Call(cb => storage.GetAllThings(cb));
 		Assert.Equal("coins:100 magnet:3", string.Join(" ", all.OrderBy(p => p.obj).Select(p => p.obj + ":" + p.count)));
+		// A batch with a product the server refuses fails as a whole.
+		var refused = new List<Shop.Product> { new Shop.Product { obj = "coins", count = 1 }, new Shop.Product { count = 1 } };
+		Assert.Null(Call(cb => storage.Add(refused, cb)));
+		Assert.Null(Call(cb => storage.Update(refused, cb)));
 	}
 
 	[Fact] // 29
@@ -221,6 +234,11 @@ public class CloudTests : IDisposable
 		Dictionary<string, object> third = null;
 		Call(cb => third = levels.LoadDictionaryById("levels", "3", cb));
 		Assert.Equal("Three lanes", third["title"]);
+		var loaded = new Norveren.Cloud.Dictionary(new List<Dictionary<string, object>>());
+		Assert.Equal("Three lanes", ((Dictionary<string, object>)Call(cb => loaded.LoadDictionaryById("levels", "3", cb)))["title"]);
+		loaded = new Norveren.Cloud.Dictionary("levels");
+		Settle();
+		Assert.Equal("Busy street", loaded.GetDictionaryById("2")["title"]);
 	}
 
 	[Fact] // 32

@@ -112,7 +112,7 @@ namespace Norveren.Cloud
 								}
 								else
 								{
-										serializedParamStringKeyByUrl += string.Format("&{0}={1}", entry.Key, entry.Value);
+										serializedParamStringKeyByUrl += string.Format("&{0}={1}", entry.Key, Uri.EscapeDataString(Convert.ToString(entry.Value)));
 								}
 						}
 
@@ -139,13 +139,13 @@ namespace Norveren.Cloud
 																        keyArray, 
 																		entry.Key, 
 																		keyValueArray[0], 
-																		keyValueArray[1]);
+																		Uri.EscapeDataString(keyValueArray[1]));
 										} else
 
 												serializedParamStringKeyByUrl += string.Format("&{0}%5B{1}%5D={2}", 
 																           keyArray, 
 																		   entry.Key,
-																		   entry.Value);
+																		   Uri.EscapeDataString(Convert.ToString(entry.Value)));
 						}
 
 						return serializedParamStringKeyByUrl;
@@ -198,7 +198,7 @@ namespace Norveren.Cloud
 						}
 
 
-						int endCharKey = serializeStringKeyByArray.Length - 1;
+						int endCharKey = Math.Max(serializeStringKeyByArray.Length - 1, 0);
 
 						return serializeStringKeyByArray.Substring(0, endCharKey);
 				}
@@ -233,7 +233,7 @@ namespace Norveren.Cloud
 
 				public string GetMd5Hash(string input)
 				{
-						System.Security.Cryptography.MD5 md5Hash = System.Security.Cryptography.MD5.Create();
+						using System.Security.Cryptography.MD5 md5Hash = System.Security.Cryptography.MD5.Create();
 	
 						byte[] data = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(input));
 

@@ -86,7 +86,7 @@ namespace Norveren.Cloud
 						if (message != string.Empty)
 						{
 								Debug.LogException(new Exception(message));
-								
+								OnConnected(new Exception(message));
 								return;
 						}
 
@@ -137,7 +137,7 @@ namespace Norveren.Cloud
 								if (code == (int)ApiError.AUTH_INCORRECT_LOGIN) {
 									
 										Debug.Log("_HandlerError::Call [OnCloudFailure] " + _instance);
-										_instance.OnCloudFailure();
+										if (_instance.OnCloudFailure != null) _instance.OnCloudFailure();
 								}
 						};
 

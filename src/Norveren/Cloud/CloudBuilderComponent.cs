@@ -93,6 +93,7 @@ namespace Norveren.Cloud
 				if (_HasResponseError(www)) {
 
 					Debug.Log("Cloud API Response [No Internet]");
+					if (OnReceive != null) OnReceive(new Dictionary<string, object> { { "error", new Dictionary<string, object> { { "code", 0 }, { "message", www.error } } } }, OnPostReceive);
 					Destroy(this);			
 					yield break;
 				}

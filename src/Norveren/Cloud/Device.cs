@@ -83,7 +83,7 @@ namespace Norveren.Cloud
 						var parameters = new Dictionary<string, object>();
 						var objectParameters = new List<KeyValuePair<string, object>> (); 
 					
-						objectParameters.Add(new KeyValuePair<string, object>("message", System.Uri.EscapeDataString(message)));
+						objectParameters.Add(new KeyValuePair<string, object>("message", message));
 
 						parameters.Add("recipient", recipientId);
 						parameters.Add("object", objectParameters);

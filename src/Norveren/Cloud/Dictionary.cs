@@ -39,7 +39,7 @@ namespace Norveren.Cloud
 
 
 								Debug.LogException(new Exception(message));
-								OnLoadListDictionaries(new Exception(message));
+								if (OnLoadListDictionaries != null) OnLoadListDictionaries(new Exception(message));
 								return;
 						}
 
@@ -55,7 +55,7 @@ namespace Norveren.Cloud
 
 						_listDictionaries = listDictionaries;
 
-						OnLoadListDictionaries(listDictionaries);
+						if (OnLoadListDictionaries != null) OnLoadListDictionaries(listDictionaries);
 				}
 
 
@@ -88,9 +88,15 @@ namespace Norveren.Cloud
 				}
 
 
+				/// <summary>
+				/// The callback gets the entry found in the freshly loaded list (or the load's exception);
+				/// the returned entry comes from the list loaded before.
+				/// </summary>
 				public Dictionary<string, object> LoadDictionaryById(string nameDictionary, string idDictionary, ApiClient.HandlerPostReceive OnLoadListDictionaries)
 				{
-						LoadListDictionaries(nameDictionary, OnLoadListDictionaries);
+						LoadListDictionaries(nameDictionary, delegate(object loaded) {
+								OnLoadListDictionaries(loaded is Exception ? loaded : _FindDictionaryById(_listDictionaries, idDictionary));
+						});
 
 						return _FindDictionaryById(_listDictionaries, idDictionary);
 				}

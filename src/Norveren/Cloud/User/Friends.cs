@@ -58,7 +58,7 @@ namespace Norveren.Cloud.User
             if (errorMessage != string.Empty)
             {
                 Debug.LogException(new Exception(errorMessage));
-                OnLoad(new Exception(errorMessage));
+                if (OnLoad != null) OnLoad(new Exception(errorMessage));
 				return;
             }
 
@@ -82,7 +82,7 @@ namespace Norveren.Cloud.User
                 ret.Add(item);
             }
 
-            OnLoad(ret);
+            if (OnLoad != null) OnLoad(ret);
         }
 
         public static void Remove(Norveren.Cloud.User.User user, int idFriend)

@@ -69,7 +69,7 @@ namespace Norveren.Cloud.User
             if (errorMessage != string.Empty)
             {
                 Debug.LogException(new Exception(errorMessage));
-                OnSet(new Exception(errorMessage));
+                if (OnSet != null) OnSet(new Exception(errorMessage));
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace Norveren.Cloud.User
             _avatarHesh = result["avatar_hash"];
             _name = result["name"].ToString();
 
-            OnSet(result);
+            if (OnSet != null) OnSet(result);
         }
 
         public void Get(string userId = "", ApiClient.HandlerPostReceive OnGet = null)
@@ -116,7 +116,7 @@ namespace Norveren.Cloud.User
             if (errorMessage != string.Empty)
             {
                 Debug.LogException(new Exception(errorMessage));
-                OnGet(new Exception(errorMessage));
+                if (OnGet != null) OnGet(new Exception(errorMessage));
                 return;
             }
             
@@ -127,7 +127,7 @@ namespace Norveren.Cloud.User
             _avatar = result["avatar"];
             _avatarHesh = result["avatar_hash"];
             _name = result["name"].ToString();
-            OnGet(result);
+            if (OnGet != null) OnGet(result);
         }
 
         public string GetFirstName()

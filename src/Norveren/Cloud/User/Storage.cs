@@ -54,6 +54,7 @@ namespace Norveren.Cloud.User
 
             int countTotalRequestsAdd = products.Count;
             int countCompletedRequestsAdd = 0;
+            bool isAnyRequestAddFailed = false;
 
             ApiClient.HandlerReceive customHandlerReceive =
                 delegate (Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
@@ -64,13 +65,14 @@ namespace Norveren.Cloud.User
                     if (errorMessage != string.Empty)
                     {
                         Debug.LogException(new Exception(errorMessage));
+                        isAnyRequestAddFailed = true;
                     }
 
                     countCompletedRequestsAdd = countCompletedRequestsAdd + 1;
 
                     if (this._IsAllRequestCompleted(countTotalRequestsAdd, countCompletedRequestsAdd))
                     {
-                        onPostReceive(result);
+                        onPostReceive(isAnyRequestAddFailed ? null : result);
                     }
                 };
 
@@ -137,6 +139,7 @@ namespace Norveren.Cloud.User
 
             int countTotalRequestsUpdate = products.Count;
             int countCompletedRequestsUpdate = 0;
+            bool isAnyRequestUpdateFailed = false;
 
             ApiClient.HandlerReceive customHandlerReceive =
                 delegate (Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
@@ -147,13 +150,14 @@ namespace Norveren.Cloud.User
                     if (errorMessage != string.Empty)
                     {
                         Debug.LogException(new Exception(errorMessage));
+                        isAnyRequestUpdateFailed = true;
                     }
 
                     countCompletedRequestsUpdate = countCompletedRequestsUpdate + 1;
 
                     if (this._IsAllRequestCompleted(countTotalRequestsUpdate, countCompletedRequestsUpdate))
                     {
-                        onPostReceive(result);
+                        onPostReceive(isAnyRequestUpdateFailed ? null : result);
                     }
                 };
 
@@ -224,6 +228,15 @@ namespace Norveren.Cloud.User
 
         private void OnReceiveAllItems(Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
         {
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+
+            if (errorMessage != string.Empty)
+            {
+                Debug.LogException(new Exception(errorMessage));
+                onPostReceive(new Exception(errorMessage));
+                return;
+            }
+
             if (result["items"] is List<object>)
             {
                 onPostReceive(null);
