@@ -1,6 +1,6 @@
 // The Norveren library's example: cloud calls against the cloud server stand-in
 // (stubs/CloudServer), the Analitic wrapper and the socket model DefaultModel.
-// http_proxy=http://127.0.0.1:PORT dotnet run --project examples/Cloud -- PORT APP_ID APP_SECRET
+// SSL_CERT_FILE=cloud-root.pem https_proxy=http://127.0.0.1:PORT dotnet run --project examples/Cloud -- PORT APP_ID APP_SECRET
 // The client runs its requests as coroutines, so after each call this program plays the engine:
 // it runs frames until the callback has come.
 using System;
@@ -70,7 +70,7 @@ public static class Program
 			return 2;
 		}
 		int port = int.Parse(args[0]);
-		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("https_proxy")))
 			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
 
 		// The app: a session with the signed app key.

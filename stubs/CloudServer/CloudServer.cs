@@ -1,13 +1,17 @@
 // Stand-in of the game's cloud server: the HTTP API that Norveren.Cloud calls (reached as an
-// HTTP proxy, so any host is answered) and the socket endpoint of
+// HTTP proxy, so any host is answered; HTTPS comes through a CONNECT tunnel, with a certificate for
+// its host signed by this stand-in's own root, written to cloud-root.pem) and the socket endpoint of
 // Norveren.Network.Model.DefaultModel on PORT+1, which sends each "^"-ended message back.
 // Everything is kept in memory; the stock and the dictionaries come from data.json beside it.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -36,16 +40,26 @@ namespace CloudStandIn
 		JsonElement _data;
 		TcpListener _http, _socket;
 		int _nextId = 1;
+		X509Certificate2 _root;
+		readonly Dictionary<string, X509Certificate2> _certificates = new Dictionary<string, X509Certificate2>();
 
 		public int Port { get; private set; }
-		/// <summary>The target of the last HTTP request, as it came.</summary>
+		/// <summary>The target of the last HTTP request, as it came; through a tunnel, https://HOST before it.</summary>
 		public string LastRequest { get; private set; }
+		/// <summary>The root certificate (PEM) that a client trusts, through SSL_CERT_FILE.</summary>
+		public string RootCertificateFile { get; private set; }
 
 		public static CloudServer Start(int port, string appId, string appSecret)
 		{
 			var server = new CloudServer { _appId = appId, _appSecret = appSecret, Port = port };
 			string dir = Path.GetDirectoryName(typeof(CloudServer).Assembly.Location);
 			server._data = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "data.json"))).RootElement;
+			var rootRequest = new CertificateRequest("CN=Cloud server stand-in", ECDsa.Create(ECCurve.NamedCurves.nistP256), HashAlgorithmName.SHA256);
+			rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+			rootRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign, true));
+			server._root = rootRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+			server.RootCertificateFile = Path.GetFullPath("cloud-root.pem");
+			File.WriteAllText(server.RootCertificateFile, server._root.ExportCertificatePem());
 			server._http = new TcpListener(IPAddress.Loopback, port);
 			server._socket = new TcpListener(IPAddress.Loopback, port + 1);
 			server._http.Start();
@@ -66,7 +80,7 @@ namespace CloudStandIn
 					new Thread(() =>
 					{
 						try { serve(client); }
-						catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException) { }
+						catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException || e is AuthenticationException) { }
 						finally { client.Close(); }
 					}) { IsBackground = true }.Start();
 				}
@@ -93,10 +107,8 @@ namespace CloudStandIn
 			}
 		}
 
-		// One HTTP/1.1 GET per connection. The target is absolute (through a proxy) or a path.
-		void ServeHttp(TcpClient client)
+		static string[] ReadRequestLine(Stream stream)
 		{
-			NetworkStream stream = client.GetStream();
 			var head = new StringBuilder();
 			while (!head.ToString().Contains("\r\n\r\n") && head.Length < 65536)
 			{
@@ -104,10 +116,53 @@ namespace CloudStandIn
 				if (b < 0) break;
 				head.Append((char)b);
 			}
-			string[] requestLine = head.ToString().Split("\r\n")[0].Split(' ');
+			return head.ToString().Split("\r\n")[0].Split(' ');
+		}
+
+		// A certificate for a tunnel's host, signed by the root, made on first use.
+		X509Certificate2 Certificate(string host)
+		{
+			lock (_certificates)
+			{
+				X509Certificate2 certificate;
+				if (_certificates.TryGetValue(host, out certificate)) return certificate;
+				ECDsa key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+				var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256);
+				var names = new SubjectAlternativeNameBuilder();
+				IPAddress address;
+				if (IPAddress.TryParse(host, out address)) names.AddIpAddress(address);
+				else names.AddDnsName(host);
+				request.CertificateExtensions.Add(names.Build());
+				request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+				certificate = request.Create(_root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30),
+					Guid.NewGuid().ToByteArray()).CopyWithPrivateKey(key);
+				_certificates[host] = certificate;
+				return certificate;
+			}
+		}
+
+		// One HTTP/1.1 GET per connection. The target is absolute (through a proxy) or a path; a
+		// CONNECT first opens a TLS tunnel to HOST:PORT, and the GET comes through it.
+		void ServeHttp(TcpClient client)
+		{
+			Stream stream = client.GetStream();
+			string[] requestLine = ReadRequestLine(stream);
 			if (requestLine.Length < 2) return;
+			string tunnel = "";
+			if (requestLine[0] == "CONNECT")
+			{
+				string host = requestLine[1].Substring(0, requestLine[1].LastIndexOf(':')).Trim('[', ']');
+				byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+				stream.Write(established, 0, established.Length);
+				var tls = new SslStream(stream);
+				tls.AuthenticateAsServer(Certificate(host));
+				stream = tls;
+				tunnel = "https://" + host;
+				requestLine = ReadRequestLine(stream);
+				if (requestLine.Length < 2) return;
+			}
 			string target = requestLine[1];
-			LastRequest = target;
+			LastRequest = tunnel + target;
 			int scheme = target.IndexOf("://");
 			if (scheme >= 0)
 			{

@@ -16,8 +16,9 @@ namespace CloudStandIn
 				return 2;
 			}
 			int port = int.Parse(args[0]);
-			CloudServer.Start(port, args[1], args[2]);
-			Console.WriteLine("Cloud server stand-in: HTTP on 127.0.0.1:" + port + " (use it as http_proxy), socket on 127.0.0.1:" + (port + 1));
+			CloudServer server = CloudServer.Start(port, args[1], args[2]);
+			Console.WriteLine("Cloud server stand-in: HTTP on 127.0.0.1:" + port + " (use it as https_proxy), socket on 127.0.0.1:" + (port + 1));
+			Console.WriteLine("Its root certificate: " + server.RootCertificateFile + " (trust it with SSL_CERT_FILE)");
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}

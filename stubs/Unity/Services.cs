@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using UnityEngine.SocialPlatforms;
 
@@ -164,7 +165,17 @@ namespace UnityEngine
 		{
 			if (_client == null)
 			{
-				_client = new HttpClient();
+				// The server's certificate is checked as on a device. SSL_CERT_FILE names the trusted
+				// roots (PEM), as it does for OpenSSL: the cloud server stand-in writes its own there.
+				var handler = new SocketsHttpHandler();
+				string roots = Environment.GetEnvironmentVariable("SSL_CERT_FILE");
+				if (!string.IsNullOrEmpty(roots))
+				{
+					var policy = new X509ChainPolicy { TrustMode = X509ChainTrustMode.CustomRootTrust, RevocationMode = X509RevocationMode.NoCheck };
+					policy.CustomTrustStore.ImportFromPemFile(roots);
+					handler.SslOptions.CertificateChainPolicy = policy;
+				}
+				_client = new HttpClient(handler);
 			}
 			_request = _Get(url);
 		}

@@ -15,7 +15,8 @@ using Analytics = Norveren.Analitic.Analitic;
 using CloudUser = Norveren.Cloud.User.User;
 
 /// <summary>Jobs 23-33: the Norveren library against the cloud server stand-in, started here on a
-/// free loopback port and reached as the HTTP proxy, with the engine stand-in running the frames.</summary>
+/// free loopback port and reached as the proxy (HTTPS through its tunnel, its root certificate
+/// trusted through SSL_CERT_FILE), with the engine stand-in running the frames.</summary>
 public class CloudTests : IDisposable
 {
 	const string AppId = "test-app", Secret = "test-secret";
@@ -36,6 +37,7 @@ public class CloudTests : IDisposable
 				catch (SocketException) { if (i == 20) throw; }
 			}
 			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + _server.Port);
+			Environment.SetEnvironmentVariable("SSL_CERT_FILE", _server.RootCertificateFile);
 		}
 		Engine.Reset();
 		GoogleAnalyticsV4.SentHits.Clear();
@@ -104,6 +106,7 @@ public class CloudTests : IDisposable
 		Call(cb => App.Api(ApiClient.SERVER_URL + "/user/1/storage/all/",
 			new Dictionary<string, object> { { "token", "bad" } }, (result, post) => post(result), cb));
 		Assert.True(failed);
+		Assert.StartsWith("https://", _server.LastRequest);
 		string sig = App.GetInstance().GetApiClient().GetMd5Hash(AppId + "token=bad" + Secret);
 		Assert.Contains("/user/1/storage/all/?&token=bad&sig=" + sig + "&sid=", _server.LastRequest);
 	}
@@ -116,6 +119,7 @@ public class CloudTests : IDisposable
 		CloudUser user = NewUser(out login);
 		Assert.Null(Call(cb => CloudUser.SignUp(login, "other", "1", cb)));
 		Assert.Null(Call(cb => CloudUser.LogIn(login, "wrong", "1", cb)));
+		Assert.StartsWith("https://", _server.LastRequest);
 		var again = (CloudUser)Call(cb => CloudUser.LogIn(login, "pass", "1", cb));
 		Assert.Equal(user.GetId(), again.GetId());
 		Assert.Equal(user.GetToken(), again.GetToken());
@@ -189,6 +193,7 @@ public class CloudTests : IDisposable
 		Call(cb => storage.Update(new List<Shop.Product> { new Shop.Product { obj = "magnet", count = 3 } }, cb));
 		Assert.Equal(100, ((Shop.Product)Call(cb => storage.Get("coins", cb))).count);
 		Assert.Null(Call(cb => storage.Get("gems", cb)));
+		Assert.StartsWith("https://", _server.LastRequest);
 		var all = (List<Shop.Product>)Call(cb => storage.GetAllThings(cb));
 		Assert.Equal("coins:100 magnet:3", string.Join(" ", all.OrderBy(p => p.obj).Select(p => p.obj + ":" + p.count)));
 		// A batch with a product the server refuses fails as a whole.

@@ -12,7 +12,7 @@ namespace Norveren.Cloud
 {
 		public class ApiClient
 		{
-				public const string SERVER_URL = "http://api.cloud.example";
+				public const string SERVER_URL = "https://api.cloud.example";
 
 				private readonly string _appId;
 				private readonly string _appSecret;

@@ -18,7 +18,7 @@ namespace Norveren.Cloud.User
 
         public void Add(string obj, int value, ApiClient.HandlerPostReceive OnAdd)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressAddToStorage = "/user/" + _user.GetId() + "/storage/add/";
             targetUrl += adressAddToStorage;
 
@@ -48,7 +48,7 @@ namespace Norveren.Cloud.User
 
         public void Add(List<Product> products, ApiClient.HandlerPostReceive OnAdd)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressAddToStorage = "/user/" + _user.GetId() + "/storage/add/";
             targetUrl += adressAddToStorage;
 
@@ -96,7 +96,7 @@ namespace Norveren.Cloud.User
         // обновлениe
         public void Update(string obj, int value, ApiClient.HandlerPostReceive OnUpdate = null)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressUpdateStorage = "/user/" + _user.GetId() + "/storage/update/";
             targetUrl += adressUpdateStorage;
 
@@ -133,7 +133,7 @@ namespace Norveren.Cloud.User
 
         public void Update(List<Product> products, ApiClient.HandlerPostReceive OnUpdate)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressUpdateStorage = "/user/" + _user.GetId() + "/storage/update/";
             targetUrl += adressUpdateStorage;
 
@@ -176,7 +176,7 @@ namespace Norveren.Cloud.User
         // Получения конкретного обекта инвентаря пользователя
         public void Get(string obj, ApiClient.HandlerPostReceive OnGet)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressGetFromStorage = "/user/" + _user.GetId() + "/storage/get/";
             targetUrl += adressGetFromStorage;
 
@@ -216,7 +216,7 @@ namespace Norveren.Cloud.User
         // Получение списка всех обектов в инвентаре
         public void GetAllThings(ApiClient.HandlerPostReceive OnGet)
         {
-            string targetUrl = "http://api.cloud.example";
+            string targetUrl = "https://api.cloud.example";
             string adressGetFromStorage = "/user/" + _user.GetId() + "/storage/all/";
             targetUrl += adressGetFromStorage;
 

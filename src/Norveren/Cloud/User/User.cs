@@ -36,7 +36,7 @@ namespace Norveren.Cloud.User
             parametersRegister.Add("password", password);
             parametersRegister.Add("id_network", networkId);
 
-            string targetUrl = "http://api.cloud.example/users/";
+            string targetUrl = "https://api.cloud.example/users/";
 
             App.Api(targetUrl, parametersRegister, new ApiClient.HandlerReceive(OnReceiveSignUp), OnSignUp);
         }
@@ -76,7 +76,7 @@ namespace Norveren.Cloud.User
             parametersLogin.Add("password", password);
             parametersLogin.Add("id_network", networkId);
 
-            string targetUrl = "http://api.cloud.example/login/";
+            string targetUrl = "https://api.cloud.example/login/";
 
             App.Api(targetUrl, parametersLogin,
                 new ApiClient.HandlerReceive(OnReceiveLogIn), OnLogIn);
