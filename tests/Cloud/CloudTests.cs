@@ -14,7 +14,7 @@ using Xunit;
 using Analytics = Norveren.Analitic.Analitic;
 using CloudUser = Norveren.Cloud.User.User;
 
-/// <summary>Jobs 23-33: the Norveren library against the cloud server stand-in, started here on a
+/// <summary>The Norveren library against the cloud server stand-in, started here on a
 /// free loopback port and reached as the proxy (HTTPS through its tunnel, its root certificate
 /// trusted through SSL_CERT_FILE), with the engine stand-in running the frames.</summary>
 public class CloudTests : IDisposable
@@ -89,7 +89,7 @@ public class CloudTests : IDisposable
 
 	static KeyValuePair<string, object> Pair(string key, object value) { return new KeyValuePair<string, object>(key, value); }
 
-	[Fact] // 23
+	[Fact]
 	public void AppConnectsWithTheSignedKeyAndSignsEveryCall()
 	{
 		Assert.Throws<Exception>(() => App.Api(ApiClient.SERVER_URL + "/dictionary/levels/values/", new Dictionary<string, object>()));
@@ -111,7 +111,7 @@ public class CloudTests : IDisposable
 		Assert.Contains("/user/1/storage/all/?&token=bad&sig=" + sig + "&sid=", _server.LastRequest);
 	}
 
-	[Fact] // 24
+	[Fact]
 	public void UsersSignUpOnceAndLogInWithTheirPassword()
 	{
 		Connect();
@@ -125,7 +125,7 @@ public class CloudTests : IDisposable
 		Assert.Equal(user.GetToken(), again.GetToken());
 	}
 
-	[Fact] // 25
+	[Fact]
 	public void ProfileIsSetAndReadForOneselfAndOthers()
 	{
 		Connect();
@@ -147,7 +147,7 @@ public class CloudTests : IDisposable
 		Assert.Equal("Parcel", profile.GetLastName());
 	}
 
-	[Fact] // 26
+	[Fact]
 	public void FriendsAreAddedLoadedAndRemoved()
 	{
 		Connect();
@@ -166,7 +166,7 @@ public class CloudTests : IDisposable
 		Settle();
 	}
 
-	[Fact] // 27
+	[Fact]
 	public void SearchFindsUsersByNetworkAndCodes()
 	{
 		Connect();
@@ -180,7 +180,7 @@ public class CloudTests : IDisposable
 		Assert.Empty((List<Dictionary<string, object>>)Call(cb => new Search().SearchUser(2, cb, new List<string> { first })));
 	}
 
-	[Fact] // 28
+	[Fact]
 	public void StorageAddsUpdatesAndReadsThings()
 	{
 		Connect();
@@ -202,7 +202,7 @@ public class CloudTests : IDisposable
 		Assert.Null(Call(cb => storage.Update(refused, cb)));
 	}
 
-	[Fact] // 29
+	[Fact]
 	public void ShopListsTheStockAndAPurchaseIsUnpaid()
 	{
 		Connect();
@@ -214,7 +214,7 @@ public class CloudTests : IDisposable
 		Assert.Equal("unpaid", purchase["status"]);
 	}
 
-	[Fact] // 30
+	[Fact]
 	public void DeviceRegistersPushesAndUnregisters()
 	{
 		Connect();
@@ -228,7 +228,7 @@ public class CloudTests : IDisposable
 		Assert.Null(Call(cb => device.UnRegister("phone-1", cb)));
 	}
 
-	[Fact] // 31
+	[Fact]
 	public void DictionariesAreLoadedAndReadById()
 	{
 		Connect();
@@ -246,7 +246,7 @@ public class CloudTests : IDisposable
 		Assert.Equal("Busy street", loaded.GetDictionaryById("2")["title"]);
 	}
 
-	[Fact] // 32
+	[Fact]
 	public void SocketModelGetsItsMessageBack()
 	{
 		var model = new DefaultModel();
@@ -288,7 +288,7 @@ public class CloudTests : IDisposable
 		refused.CloseConnection();
 	}
 
-	[Fact] // 33
+	[Fact]
 	public void AnaliticReachesTheAnalyticsPlugIn()
 	{
 		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();

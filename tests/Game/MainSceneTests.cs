@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The jobs of the scene Main in the first mode, each through the Player as a user plays.</summary>
+/// <summary>The scene Main in the first mode, played through the Player as a user plays it.</summary>
 public class MainSceneTests
 {
 	private static Play _Playing(int bestScore = 0)

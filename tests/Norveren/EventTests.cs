@@ -5,7 +5,7 @@ using Norveren.Event;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 22: the event dispatcher, through NorverenMonoBehaviour as the game's components use it.</summary>
+/// <summary>The event dispatcher, through NorverenMonoBehaviour as the game's components use it.</summary>
 public class EventTests : IDisposable
 {
 	private class Listener
