@@ -93,12 +93,12 @@ public class MailBox : GameItem
         if (this.side == SideGameItem.Left)
         {
             shield.name = "Left";
-            shield.transform.localPosition = new Vector3(shield.transform.localPosition.x, shield.transform.localPosition.y, 3.0f);
+            shield.transform.localPosition = new Vector3(shield.transform.localPosition.x, shield.transform.localPosition.y, DISTANCE_TO_COLIDER);
         }
         else
         {
             shield.name = "Right";
-            shield.transform.localPosition = new Vector3(shield.transform.localPosition.x, shield.transform.localPosition.y, 3.0f);
+            shield.transform.localPosition = new Vector3(shield.transform.localPosition.x, shield.transform.localPosition.y, DISTANCE_TO_COLIDER);
         }
     }
 

@@ -165,8 +165,8 @@ public class MailMan : SceneComponent
     public void EnableBlinkPostCar(float duration)
     {
         // Off at 0, on at 0.25, repeating every half second gives a steady blink.
-        InvokeRepeating("_DisableMeshPostCar", 0, 0.5f);
-        InvokeRepeating("_EnableMeshPostCar", 0.25f, 0.5f);
+        InvokeRepeating("_DisableMeshPostCar", 0, BLINK_TIME);
+        InvokeRepeating("_EnableMeshPostCar", ENABLE_MESH_TIME, BLINK_TIME);
 
         Invoke("_DisableBlinkPostCar", duration);
     }

@@ -157,11 +157,11 @@ public class MainController : Controller
 	{
 		if(GetGameMode() is SecondGameMode)
 		{
-			_deltaVelocity = 0.5f;
+			_deltaVelocity = MailMan.DELTA_VELOCITY_SECOND_MODE;
 			return;
 		}
 
-		_deltaVelocity = 0.25f;
+		_deltaVelocity = MailMan.DELTA_VELOCITY;
 	}
 	
 	private void _AddPaperListeners()
@@ -377,7 +377,7 @@ public class MainController : Controller
 
 	private void _OnPassMiddleVelocity(GameEvent evt)
 	{
-		randomGameItemComponent.SetMinimalStepGameItem(15);
+		randomGameItemComponent.SetMinimalStepGameItem(RandomGameItem.MINAMAL_STEP_GAME_ITEM);
 	}
 
 	/// <summary>
@@ -837,7 +837,7 @@ public class MainController : Controller
 	{
 		int currentlevel = PlayerPrefs.GetInt("Level", 0) + 1;
 		
-		if(currentlevel % 3 == 0)
+		if(currentlevel % PERIOD_PACKAGE_LEVEL == 0)
 		{
 			// The mode is created once and cached, so it stays fixed for the scene even if "Level"
 			// changes; a reload picks the new one.

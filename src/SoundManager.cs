@@ -99,9 +99,9 @@ public class SoundManager : SceneComponent
         if (this.GetMusicVolume() <= 0.09f)
         {
             this.Dispatch(EVENT_ON_MUSIC_SWITCH, new GameEvent("EnableMusic"));
-            this.SetMusicVolume(1f);
+            this.SetMusicVolume(MAX_MUSIC_VOLUME);
         }
-        else if (this.GetMusicVolume() >= 1f)
+        else if (this.GetMusicVolume() >= MAX_MUSIC_VOLUME)
         {
             this.Dispatch(EVENT_ON_MUSIC_SWITCH, new GameEvent("DisableMusic"));
             this.SetMusicVolume(0f);
@@ -109,7 +109,7 @@ public class SoundManager : SceneComponent
         else
         {
             this.Dispatch(EVENT_ON_MUSIC_SWITCH, new GameEvent("EnableMusic"));
-            this.SetMusicVolume(1f);
+            this.SetMusicVolume(MAX_MUSIC_VOLUME);
         }
     }
     public void SwitchSoundsPlaying()

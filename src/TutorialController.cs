@@ -224,7 +224,7 @@ public class TutorialController : Controller
     {
         _currentScore += 1;
 		// Each point adds 0.25 to the speed, so 4 points add 1.
-		mailMan.AddVelocity(0.25f);
+		mailMan.AddVelocity(MailMan.DELTA_VELOCITY);
         scoresLabel.text = _currentScore.ToString();
     }
 
