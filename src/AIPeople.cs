@@ -31,8 +31,8 @@ public class AIPeople : SceneComponent
 	public override void OnStart() {
         if (SceneController.GetInstance() is MainController) {
 			_mainController = SceneController.GetInstance() as MainController;
-			_mainController.mailMan.AddListener("on_before_street_jump", _OnBeforeStreetPart);
-			_mainController.mailMan.AddListener("on_after_street_jump", _OnAftereStreetPart);
+			_mainController.mailMan.AddListener(MailMan.EVENT_ON_BEFORE_STREET_PART_JUMP, _OnBeforeStreetPart);
+			_mainController.mailMan.AddListener(MailMan.EVENT_ON_AFTER_STREET_PART_JUMP, _OnAftereStreetPart);
 		}
 
         _treeEnumerator = new TreeEnumerator(_targetTree);

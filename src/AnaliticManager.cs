@@ -20,8 +20,8 @@ public class AnaliticManager : SceneComponent
         _analitic = Analitic.GetInstance();
         _controller = (MainController)SceneController.GetInstance();
         _soundManager = SoundManager.GetInstanse();
-        _controller.AddListener("on_finished_level", _OnFinishLevel);
-        _controller.AddListener("on_share", _OnShare);
+        _controller.AddListener(MainController.EVENT_ON_FINISHED_LEVEL, _OnFinishLevel);
+        _controller.AddListener(MainController.EVENT_SHARE, _OnShare);
         _soundManager.AddListener(SoundManager.EVENT_ON_MUSIC_SWITCH, _OnMusicSwitch);
         _soundManager.AddListener(SoundManager.EVENT_ON_SOUND_SWITCH, _OnSoundSwitch);
     }
@@ -65,8 +65,8 @@ public class AnaliticManager : SceneComponent
 	/// </summary>
 	void OnDestroy()
     {
-        _controller.RemoveListener("on_finished_level", _OnFinishLevel);
-        _controller.RemoveListener("on_share", _OnShare);
+        _controller.RemoveListener(MainController.EVENT_ON_FINISHED_LEVEL, _OnFinishLevel);
+        _controller.RemoveListener(MainController.EVENT_SHARE, _OnShare);
         _soundManager.RemoveListener(SoundManager.EVENT_ON_MUSIC_SWITCH, _OnMusicSwitch);
         _soundManager.RemoveListener(SoundManager.EVENT_ON_SOUND_SWITCH, _OnSoundSwitch);
     }

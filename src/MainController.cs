@@ -190,7 +190,7 @@ public class MainController : Controller
 	public void AddGameItem(GameItem gameItem)
 	{
 		_pullGameItems.Add(gameItem);
-		gameItem.AddListener("on_became_invisible", _OnBecameInvisibleGameItem);
+		gameItem.AddListener(GameItem.EVENT_ON_BECAME_INVISIBLE, _OnBecameInvisibleGameItem);
 	}
 	
 	private void _OnBecameInvisibleGameItem(GameEvent evt)
@@ -265,8 +265,8 @@ public class MainController : Controller
 		_UpdateMusicSprites();
 
 		_levelsComponent = GetComponentInChildren<LevelsComponent>();
-		_levelsComponent.AddListener("on_level_completed", _OnLevelCompleted);
-		_levelsComponent.AddListener("on_near_finish", _OnNearFinish);
+		_levelsComponent.AddListener(LevelsComponent.EVENT_ON_LEVEL_COMPLETED, _OnLevelCompleted);
+		_levelsComponent.AddListener(LevelsComponent.EVENT_ON_NEAR_FINISH, _OnNearFinish);
 
 		// On the very first launch only the mailbox-enter listener is added, so misses and paper
 		// hits are not counted during the tutorial.
@@ -290,9 +290,9 @@ public class MainController : Controller
 		if(!_IsAdColonyComponentExist())
 			return; 
 
-		_adColonyComponent.AddListener("on_ads_finished_success", 	_OnAdsFinishedSuccess);
-		_adColonyComponent.AddListener("on_ads_failed", 			_OnAdsFailed);
-		_adColonyComponent.AddListener("on_ads_dont_available", 	_OnVideoDontAvailable);
+		_adColonyComponent.AddListener(AdColonyComponent.EVENT_ON_ADS_FINISHED_SUCCESS, 	_OnAdsFinishedSuccess);
+		_adColonyComponent.AddListener(AdColonyComponent.EVENT_ON_ADS_FAILED, 			_OnAdsFailed);
+		_adColonyComponent.AddListener(AdColonyComponent.EVENT_ON_ADS_DONT_AVAILABLE, 	_OnVideoDontAvailable);
 	}
 	
 	private bool _IsAdColonyComponentExist()
@@ -337,14 +337,14 @@ public class MainController : Controller
 
 	void _InitializeEventsForTutorial ()
 	{
-		mailMan.AddListener("on_collision_enter_mailbox", _OnMailManEnterMailBox);
+		mailMan.AddListener(MailMan.EVENT_ON_COLLISION_ENTER_MAILBOX, _OnMailManEnterMailBox);
 	}
 
 	public void InitializeEvents()
 	{
-		mailMan.AddListener("on_collision_exit_mailbox", _OnMailManExitMailBox);
-		mailMan.AddListener("on_collision_enter_mailbox", _OnMailManEnterMailBox);
-		mailMan.AddListener("on_pass_middle_velocity",_OnPassMiddleVelocity);
+		mailMan.AddListener(MailMan.EVENT_ON_COLLISION_EXIT_MAILBOX, _OnMailManExitMailBox);
+		mailMan.AddListener(MailMan.EVENT_ON_COLLISION_ENTER_MAILBOX, _OnMailManEnterMailBox);
+		mailMan.AddListener(MailMan.EVENT_ON_PASS_MIDDLE_VELOCITY,_OnPassMiddleVelocity);
 		_AddPaperListeners();
 	}
 
@@ -443,7 +443,7 @@ public class MainController : Controller
 
 		// A new fly component is added per throw, so several papers can be in flight at once.
 		FlyPaperComponent fallComponent = gameObject.AddComponent<FlyPaperComponent>();
-		fallComponent.AddListener("on_fly_finished", _OnPaperFinishedFly);
+		fallComponent.AddListener(FlyPaperComponent.EVENT_FINISHED_FLY, _OnPaperFinishedFly);
 		fallComponent.Fly(paper.transform, mailMan.transform.position, _isCurrentMailBoxLeft, mailMan.GetVelocity());
 	}
 
@@ -819,9 +819,9 @@ public class MainController : Controller
 		googleAnaliticsObject.androidTrackingCode = "UA-TRACKING-ID-PLACEHOLDER";
 		googleAnaliticsObject.IOSTrackingCode = "UA-TRACKING-ID-PLACEHOLDER";
 		googleAnaliticsObject.otherTrackingCode = "UA-TRACKING-ID-PLACEHOLDER";
-		googleAnaliticsObject.productName = "Mail Mania";
-		googleAnaliticsObject.bundleIdentifier = "com.obvatrogames.mailmania";
-		googleAnaliticsObject.bundleVersion = "1.1.0";
+		googleAnaliticsObject.productName = Game.Constants.APP_NAME;
+		googleAnaliticsObject.bundleIdentifier = Game.Constants.BUNDLE_IDENTIFIER;
+		googleAnaliticsObject.bundleVersion = Game.Constants.BUNDLE_VERSION;
 		googleAnaliticsObject.logLevel = GoogleAnalyticsV4.DebugMode.VERBOSE;
 		googleAnaliticsObject.gameObject.SetActive(true);
 		

@@ -86,7 +86,7 @@ public class Package : GameItem
 		// A package passed off screen scores a point and is reported as a mailbox exit before
 		// being moved to its respawn position.
 		_controller.AddScore();
-		_controller.mailMan.Dispatch("on_collision_exit_mailbox", new Norveren.Event.GameEvent(gameObject));
+		_controller.mailMan.Dispatch(MailMan.EVENT_ON_COLLISION_EXIT_MAILBOX, new Norveren.Event.GameEvent(gameObject));
 		
 		gameObject.transform.position = _newPosition;
 		Dispatch(EVENT_ON_BECAME_INVISIBLE, new Norveren.Event.GameEvent(this));

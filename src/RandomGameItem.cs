@@ -46,8 +46,8 @@ public class RandomGameItem : Norveren.SceneController
     private void Start()
     {
         _mainController = (MainController)GetInstance();
-        _mainController.mailMan.AddListener("on_collision_exit_mailbox", _OnMailManExitGameItem);
-        _mainController.AddListener("on_click_replay", _OnReplayGame);
+        _mainController.mailMan.AddListener(MailMan.EVENT_ON_COLLISION_EXIT_MAILBOX, _OnMailManExitGameItem);
+        _mainController.AddListener(MainController.EVENT_ON_CLICK_REPLAY, _OnReplayGame);
         _lastPosition = startTransformLeft.position;
         _gameItem = _mainController.GetGameMode().GetGameItem();
         // _lastPosition and _gameItem must be set before this, because every spawned item is

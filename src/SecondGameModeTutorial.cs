@@ -43,8 +43,8 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
     {
         _controller = ((MainController)MainController.GetInstance());
         _swiperComponent = _controller.GetComponent<SwiperComponent>();
-        _swiperComponent.GetSwipeDetecor().AddListener("swipe_detector_on_swipe_left", _OnSwipe);
-        _swiperComponent.GetSwipeDetecor().AddListener("swipe_detector_on_swipe_right", _OnSwipe);
+        _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_LEFT, _OnSwipe);
+        _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_RIGHT, _OnSwipe);
         // Swiping stays off until step two, which is when _stepTwoLabel is set for _OnSwipe to
         // use.
         _swiperComponent.enabled = false;

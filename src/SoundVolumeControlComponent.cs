@@ -11,12 +11,12 @@ public class SoundVolumeControlComponent : SceneComponent {
 						_SetVolume();
 				}
 
-				SoundManager.GetInstanse().AddListener("on_change_sound", _OnChangeSound);
+				SoundManager.GetInstanse().AddListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
 		}
 
 		void OnDestroy() 
 		{
-				SoundManager.GetInstanse().RemoveListener("on_change_sound", _OnChangeSound);
+				SoundManager.GetInstanse().RemoveListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
 		}
 
 		private void _OnChangeSound(GameEvent evt) {

@@ -52,7 +52,7 @@ public class TutorialComponent: SceneComponent
         // the circle targets stay unset.
         _randomGameItem.AddListener(RandomGameItem.EVENT_ON_GAME_ITEMS_SPAWN, _OnSpawnMailBoxes);
         _mailMan = _controller.mailMan;
-        _mailMan.AddListener("on_collision_enter_mailbox", _OnMailManEnterMailBox);
+        _mailMan.AddListener(MailMan.EVENT_ON_COLLISION_ENTER_MAILBOX, _OnMailManEnterMailBox);
         _startPosition = _mailMan.transform.position;
         _circleOne =_controller.circleOne;
         _circleTwo = _controller.circleTwo;
@@ -139,7 +139,7 @@ public class TutorialComponent: SceneComponent
             _controller.ActivateUIAfterTutorial();
             // The listener is removed so the mail man's event no longer calls into the destroyed
             // component.
-            _mailMan.RemoveListener("on_collision_enter_mailbox", _OnMailManEnterMailBox);
+            _mailMan.RemoveListener(MailMan.EVENT_ON_COLLISION_ENTER_MAILBOX, _OnMailManEnterMailBox);
             enabled = false;
             Destroy(this);
         }

@@ -65,8 +65,8 @@ public class TutorialController : Controller
         // Cycles through pullPapers. GetNextPaper resets the enumerator at the end.
         _paperEnumerator = pullPapers.GetEnumerator();
         base.OnStart(); 
-        mailMan.AddListener("on_collision_exit_mailbox", _OnMailManExitGameItem);
-        mailMan.AddListener("on_collision_enter_mailbox", _OnMailManEnterMailBox);
+        mailMan.AddListener(MailMan.EVENT_ON_COLLISION_EXIT_MAILBOX, _OnMailManExitGameItem);
+        mailMan.AddListener(MailMan.EVENT_ON_COLLISION_ENTER_MAILBOX, _OnMailManEnterMailBox);
     }
 
     void _OnMailManEnterMailBox(GameEvent evt)
@@ -160,7 +160,7 @@ public class TutorialController : Controller
 
     public void OnClickPlayButton()
     {
-        Application.LoadLevel("Main");
+        Application.LoadLevel(Game.Constants.SCENE_NAME_MAIN);
     }
 
     void Update()
@@ -189,7 +189,7 @@ public class TutorialController : Controller
             paperObj.transform.rotation = mailMan.transform.rotation;
             // A new FlyPaperComponent is added for every throw.
             FlyPaperComponent flyPaper = gameObject.AddComponent<FlyPaperComponent>();
-            flyPaper.AddListener("on_fly_finished", _OnPaperFinishedFly);
+            flyPaper.AddListener(FlyPaperComponent.EVENT_FINISHED_FLY, _OnPaperFinishedFly);
             flyPaper.Fly(paperObj.transform, mailMan.transform.position, _isCurrentMailBoxLeft, mailMan.GetVelocity());
         }
     }

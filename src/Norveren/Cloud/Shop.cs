@@ -41,7 +41,7 @@ namespace Norveren.Cloud
 				{
 						var parameters = new Dictionary<string, object>();
 
-						string url = ApiClient.SERVER_URL + "/stock/" + thing + "/list/";
+						string url = ApiClient.SERVER_URL + ADRESS_SHOP + thing + "/list/";
 						App.Api(url, parameters, _OnReceiveThing, OnGetThing);
 				}
 
@@ -89,7 +89,7 @@ namespace Norveren.Cloud
 						var parameters = new Dictionary<string, object>();
 
 
-						string url = ApiClient.SERVER_URL + "/stock/" + productId + "/purchase/";
+						string url = ApiClient.SERVER_URL + ADRESS_SHOP + productId + "/purchase/";
 
 						parameters.Add("id_user", _user.GetId());
 						parameters.Add("token", _user.GetToken());

@@ -29,7 +29,7 @@ namespace Norveren.Cloud.User
 
             string userId = user.GetId();
             string userToken = user.GetToken();
-            string targetUrl = "https://api.cloud.example/user/" + userId + "/friends/add/";
+            string targetUrl = ApiClient.SERVER_URL + "/user/" + userId + "/friends/add/";
 
             parameters.Add("id_friend", idFriend);
             parameters.Add("token", userToken);
@@ -44,7 +44,7 @@ namespace Norveren.Cloud.User
 
             string userId = user.GetId();
             string userToken = user.GetToken();
-            string targetUrl = "https://api.cloud.example/user/" + userId + "/friends/";
+            string targetUrl = ApiClient.SERVER_URL + "/user/" + userId + "/friends/";
             parameters.Add("token", userToken);
 
             App.Api(targetUrl, parameters, new ApiClient.HandlerReceive(Friends.OnReceiveLoadListFriend), OnLoad);
@@ -92,7 +92,7 @@ namespace Norveren.Cloud.User
 
             string userId = user.GetId();
             string userToken = user.GetToken();
-            string targetUrl = "https://api.cloud.example/user/" + userId + "/friends/remove/";
+            string targetUrl = ApiClient.SERVER_URL + "/user/" + userId + "/friends/remove/";
             parameters.Add("id_friend", idFriend);
             parameters.Add("token", userToken);
 

@@ -53,7 +53,7 @@ namespace Norveren.Cloud.User
             requestPostParams.Add("values", profileParameters);
             requestPostParams.Add("token", userToken);
 
-            string targetUrl = "https://api.cloud.example/user/" + userId + "/profile/";
+            string targetUrl = ApiClient.SERVER_URL + "/user/" + userId + "/profile/";
 
             App.Api(targetUrl, requestPostParams,
             new ApiClient.HandlerReceive(OnReceiveSetProfile), OnSet);
@@ -100,7 +100,7 @@ namespace Norveren.Cloud.User
 
             requestGetParams.Add("token", userToken);
 
-            string targetUrl = "https://api.cloud.example/user/" + getUserId + "/profile/get/";
+            string targetUrl = ApiClient.SERVER_URL + "/user/" + getUserId + "/profile/get/";
 
             App.Api(targetUrl, requestGetParams,
                 new ApiClient.HandlerReceive(OnReceiveGetProfile), OnGet);

@@ -26,7 +26,7 @@ namespace Norveren.Cloud.User
                 }
             }
 
-            string targetUrl = "https://api.cloud.example/users/search/";
+            string targetUrl = ApiClient.SERVER_URL + "/users/search/";
 
             Dictionary<string, object> requestPostParams =
                 new Dictionary<string, object>();

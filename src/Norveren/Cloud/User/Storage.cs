@@ -18,7 +18,7 @@ namespace Norveren.Cloud.User
 
         public void Add(string obj, int value, ApiClient.HandlerPostReceive OnAdd)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressAddToStorage = "/user/" + _user.GetId() + "/storage/add/";
             targetUrl += adressAddToStorage;
 
@@ -48,7 +48,7 @@ namespace Norveren.Cloud.User
 
         public void Add(List<Product> products, ApiClient.HandlerPostReceive OnAdd)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressAddToStorage = "/user/" + _user.GetId() + "/storage/add/";
             targetUrl += adressAddToStorage;
 
@@ -96,7 +96,7 @@ namespace Norveren.Cloud.User
         // обновлениe
         public void Update(string obj, int value, ApiClient.HandlerPostReceive OnUpdate = null)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressUpdateStorage = "/user/" + _user.GetId() + "/storage/update/";
             targetUrl += adressUpdateStorage;
 
@@ -133,7 +133,7 @@ namespace Norveren.Cloud.User
 
         public void Update(List<Product> products, ApiClient.HandlerPostReceive OnUpdate)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressUpdateStorage = "/user/" + _user.GetId() + "/storage/update/";
             targetUrl += adressUpdateStorage;
 
@@ -176,7 +176,7 @@ namespace Norveren.Cloud.User
         // Получения конкретного обекта инвентаря пользователя
         public void Get(string obj, ApiClient.HandlerPostReceive OnGet)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressGetFromStorage = "/user/" + _user.GetId() + "/storage/get/";
             targetUrl += adressGetFromStorage;
 
@@ -216,7 +216,7 @@ namespace Norveren.Cloud.User
         // Получение списка всех обектов в инвентаре
         public void GetAllThings(ApiClient.HandlerPostReceive OnGet)
         {
-            string targetUrl = "https://api.cloud.example";
+            string targetUrl = ApiClient.SERVER_URL;
             string adressGetFromStorage = "/user/" + _user.GetId() + "/storage/all/";
             targetUrl += adressGetFromStorage;
 

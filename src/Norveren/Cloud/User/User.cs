@@ -36,7 +36,7 @@ namespace Norveren.Cloud.User
             parametersRegister.Add("password", password);
             parametersRegister.Add("id_network", networkId);
 
-            string targetUrl = "https://api.cloud.example/users/";
+            string targetUrl = ApiClient.SERVER_URL + ADRESS_REGISTER_USER;
 
             App.Api(targetUrl, parametersRegister, new ApiClient.HandlerReceive(OnReceiveSignUp), OnSignUp);
         }
@@ -76,7 +76,7 @@ namespace Norveren.Cloud.User
             parametersLogin.Add("password", password);
             parametersLogin.Add("id_network", networkId);
 
-            string targetUrl = "https://api.cloud.example/login/";
+            string targetUrl = ApiClient.SERVER_URL + ADRESS_AUTORIZE_USER;
 
             App.Api(targetUrl, parametersLogin,
                 new ApiClient.HandlerReceive(OnReceiveLogIn), OnLogIn);
