@@ -46,7 +46,7 @@ public class FlyPaperComponent : SceneComponent {
         // uses them.
         yield return new WaitForSeconds(0);
 
-        _paper.position = _startPosition + new Vector3(0f, 0, 0.0f);
+        _paper.position = _startPosition;
 
         float target_Distance = Vector3.Distance(_paper.position, _target);
 

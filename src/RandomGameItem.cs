@@ -77,10 +77,7 @@ public class RandomGameItem : Norveren.SceneController
         GameItem gameItem = gameItemObj.GetComponent<GameItem>();
         if (_sideGameItem == SideGameItem.Left)
         {
-            Vector3 positionRespawn;
-
-            positionRespawn = _lastPosition;
-            positionRespawn = positionRespawn + _mainController.GetGameMode().GetOffsetLeftMailBox();
+            Vector3 positionRespawn = _lastPosition + _mainController.GetGameMode().GetOffsetLeftMailBox();
 
             gameItem.SetPositionForRespawn(positionRespawn);
             gameItem.SetSide(GameItem.SideGameItem.Left);
@@ -93,7 +90,7 @@ public class RandomGameItem : Norveren.SceneController
             Vector3 positionRespawn = new Vector3(_lastPosition.x, _lastPosition.y, rightPosition.position.z);
             positionRespawn = positionRespawn + _mainController.GetGameMode().GetOffsetRightMailBox();    
 
-            gameItemObj.GetComponent<GameItem>().SetPositionForRespawn(positionRespawn);
+            gameItem.SetPositionForRespawn(positionRespawn);
             gameItem.SetSide(GameItem.SideGameItem.Right);
         }
     }

@@ -10,7 +10,7 @@ public class SecondGameMode : GameMode
     /// </summary>
     public SecondGameMode()
     {
-        _controller = ((MainController)MainController.GetInstance());
+        _controller = (MainController)MainController.GetInstance();
     
 
         if (_IsFirstStartThisMode())
@@ -22,7 +22,7 @@ public class SecondGameMode : GameMode
 
     public override GameObject GetGameItem()
     {
-        return ((GameObject)Resources.Load("Package"));
+        return (GameObject)Resources.Load("Package");
     }
 
     public override void ShotPaper()

@@ -41,7 +41,7 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
 
     public void Initialize()
     {
-        _controller = ((MainController)MainController.GetInstance());
+        _controller = (MainController)MainController.GetInstance();
         _swiperComponent = _controller.GetComponent<SwiperComponent>();
         _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_LEFT, _OnSwipe);
         _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_RIGHT, _OnSwipe);

@@ -87,9 +87,7 @@ public class SoundManager : SceneComponent
 
     public float GetMusicVolume()
     {
-        float volume = PlayerPrefs.GetFloat("musicVolume", 1f);
-
-        return volume;
+        return PlayerPrefs.GetFloat("musicVolume", 1f);
     }
 
     public void SwitchMusicPlaying()

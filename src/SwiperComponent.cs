@@ -204,38 +204,33 @@ public class SwiperComponent : SceneComponent
 
     private bool _IsMailManInLeftSideRoad() {
         float currentValue = _mailMan.transform.localPosition.z;
-        float success = LEFT_SIDE_ROAD;
-        return Mathf.Abs(currentValue - success) <= TRESHHOLD_SWERVE;
+        return Mathf.Abs(currentValue - LEFT_SIDE_ROAD) <= TRESHHOLD_SWERVE;
     }
 
     private bool _IsMailManInRightSideRoad() {
         float currentValue = _mailMan.transform.localPosition.z;
-        float success = RIGHT_SIDE_ROAD;
-        return Mathf.Abs(currentValue - success) <= TRESHHOLD_SWERVE;
+        return Mathf.Abs(currentValue - RIGHT_SIDE_ROAD) <= TRESHHOLD_SWERVE;
     }
 
     public bool IsMailManInCenterSideRoad() {
         float currentValue = _mailMan.transform.localPosition.z;
-        float success = CENTER_SIDE_ROAD;
 
-        return Mathf.Abs(currentValue - success) <= TRESHHOLD_SWERVE;
+        return Mathf.Abs(currentValue - CENTER_SIDE_ROAD) <= TRESHHOLD_SWERVE;
     }
 
     private bool _IsMailManRightAgainstCenter()
     {
         float currentValue = _mailMan.transform.localPosition.z;
-        float success = CENTER_SIDE_ROAD;
 
         // True strictly between the right lane and center, leaving out 0.05 around each.
-        return currentValue < (success - TRESHHOLD_SWERVE) && currentValue > (RIGHT_SIDE_ROAD + TRESHHOLD_SWERVE);
+        return currentValue < (CENTER_SIDE_ROAD - TRESHHOLD_SWERVE) && currentValue > (RIGHT_SIDE_ROAD + TRESHHOLD_SWERVE);
     }
 
     private bool _IsMailManLeftAgainstCenter()
     {
         float currentValue = _mailMan.transform.localPosition.z;
-        float success = CENTER_SIDE_ROAD;
 
-        return currentValue > (success + TRESHHOLD_SWERVE) && currentValue < (LEFT_SIDE_ROAD - TRESHHOLD_SWERVE);
+        return currentValue > (CENTER_SIDE_ROAD + TRESHHOLD_SWERVE) && currentValue < (LEFT_SIDE_ROAD - TRESHHOLD_SWERVE);
     }
 
     public SwipeDetector GetSwipeDetecor()

@@ -46,7 +46,7 @@ public class TutorialComponent: SceneComponent
 
     public void Initialize()
     {
-        _controller = ((MainController)MainController.GetInstance());
+        _controller = (MainController)MainController.GetInstance();
         _randomGameItem = _controller.randomGameItemComponent;
         // The spawn event is dispatched only from RandomGameItem.Start. If that has already run,
         // the circle targets stay unset.

@@ -37,19 +37,18 @@ namespace Norveren.Cloud
 				public void Get(string url, Dictionary<string, object> parameters, HandlerReceive OnReceive = null, HandlerPostReceive OnPostReceive = null)
 				{
 					
-						List<KeyValuePair<string, object>> parameters2 = new List<KeyValuePair<string, object>>();
-						parameters2 = _SortDictionaryKeys(parameters);
+						List<KeyValuePair<string, object>> sortedParameters = _SortDictionaryKeys(parameters);
 
-						string serializedParamsForSIG = _SerializeParametersForSIG(parameters2);
+						string serializedParamsForSIG = _SerializeParametersForSIG(sortedParameters);
 						string sig = _GetSIG(serializedParamsForSIG);
 
 						if (_IsSidExist())
 						{
-								parameters2.Add(new KeyValuePair<string, object>("sig", sig));
-								parameters2.Add(new KeyValuePair<string, object>("sid", _sid));
+								sortedParameters.Add(new KeyValuePair<string, object>("sig", sig));
+								sortedParameters.Add(new KeyValuePair<string, object>("sid", _sid));
 						}
 
-						string serializedParamsForGET = _SerializeParametersForGet(parameters2);
+						string serializedParamsForGET = _SerializeParametersForGet(sortedParameters);
 						url = url + "?" + serializedParamsForGET;
 
 						CloudBuilderComponent.

@@ -64,9 +64,7 @@ namespace Norveren.Cloud
 
 				private static void OnReceiveAuth(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnConnected)
 				{
-						string message = string.Empty;
-
-						message = GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
 						if (result.ContainsKey("error"))
 						{

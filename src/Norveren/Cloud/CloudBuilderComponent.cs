@@ -100,8 +100,7 @@ namespace Norveren.Cloud
 				Debug.Log("Cloud API Response: " + www.text);
 
 
-				var result = new Dictionary<string, object>();
-				result = _DeserializeMessage(www.text);	
+				var result = _DeserializeMessage(www.text);	
 
 				if (OnReceive != null) OnReceive(result, OnPostReceive);
 
@@ -115,11 +114,7 @@ namespace Norveren.Cloud
 
 			private Dictionary<string, object> _DeserializeMessage(string message)
 			{
-				var result = (Dictionary<string, object>) Json.Deserialize(message);
-				
-			
-
-				return result;
+				return (Dictionary<string, object>) Json.Deserialize(message);
 			}
 		}
 	}

@@ -33,9 +33,7 @@ namespace Norveren.Cloud
 
 				private void _OnReceiveRegisterer(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnRegisterer)
 				{
-						string message = string.Empty;
-
-						message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
 						if (message != string.Empty) {
 								
@@ -64,9 +62,7 @@ namespace Norveren.Cloud
 
 				private void _OnUnReceiveRegisterer(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnUnRegisterer)
 				{
-						string message = string.Empty;
-						
-						message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 						
 						if (message != string.Empty) {							
 								Debug.LogError("Error unregisterer divice");
@@ -96,9 +92,7 @@ namespace Norveren.Cloud
 
 				private void _OnUnReceivePush(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnPush)
 				{
-						string message = string.Empty;
-						
-						message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 						
 						if (message != string.Empty) {							
 								Debug.LogError("Error unregisterer divice");

@@ -31,9 +31,7 @@ namespace Norveren.Cloud
 
 				private void OnReceiveListDictionaries(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnLoadListDictionaries)
 				{
-						string message = string.Empty;
-
-					message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
 						if (message != string.Empty) {
 

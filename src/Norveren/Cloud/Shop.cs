@@ -47,9 +47,7 @@ namespace Norveren.Cloud
 
 				private void _OnReceiveThing(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnPostReceive)
 				{
-						string message = string.Empty;
-
-						message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
 						if (message != string.Empty) {
 								Debug.LogException(new System.Exception(message));

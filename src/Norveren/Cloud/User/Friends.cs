@@ -52,8 +52,7 @@ namespace Norveren.Cloud.User
 
         private static void OnReceiveLoadListFriend(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnLoad = null)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {

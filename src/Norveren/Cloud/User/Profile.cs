@@ -63,8 +63,7 @@ namespace Norveren.Cloud.User
             Dictionary<string, object> result,
             ApiClient.HandlerPostReceive OnSet = null)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
             
             if (errorMessage != string.Empty)
             {
@@ -110,8 +109,7 @@ namespace Norveren.Cloud.User
             Dictionary<string, object> result,
             ApiClient.HandlerPostReceive OnGet = null)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
             
             if (errorMessage != string.Empty)
             {

@@ -39,8 +39,7 @@ namespace Norveren.Cloud.User
 
         private void OnReceiveSearch(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnSearch)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {
@@ -49,8 +48,7 @@ namespace Norveren.Cloud.User
                 return;
             }
 
-            List<object> users = new List<object>();
-            users = (List<object>)result["users"];
+            List<object> users = (List<object>)result["users"];
 
             List<Dictionary<string, object>> usersFind = new List<Dictionary<string, object>>();
 

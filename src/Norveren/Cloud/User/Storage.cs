@@ -32,8 +32,7 @@ namespace Norveren.Cloud.User
 
         private void OnReceiveAdd(Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {
@@ -59,8 +58,7 @@ namespace Norveren.Cloud.User
             ApiClient.HandlerReceive customHandlerReceive =
                 delegate (Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
                 {
-                    string errorMessage = string.Empty;
-                    errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+                    string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
                     if (errorMessage != string.Empty)
                     {
@@ -118,8 +116,7 @@ namespace Norveren.Cloud.User
 
         private void OnReceiveUpdate(Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {
@@ -144,8 +141,7 @@ namespace Norveren.Cloud.User
             ApiClient.HandlerReceive customHandlerReceive =
                 delegate (Dictionary<string, object> result, ApiClient.HandlerPostReceive onPostReceive)
                 {
-                    string errorMessage = string.Empty;
-                    errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+                    string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
                     if (errorMessage != string.Empty)
                     {
@@ -189,8 +185,7 @@ namespace Norveren.Cloud.User
 
         private void OnReceiveGet(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnGet)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
             
             if (errorMessage != string.Empty)
             {

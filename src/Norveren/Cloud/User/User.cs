@@ -44,8 +44,7 @@ namespace Norveren.Cloud.User
         private static void OnReceiveSignUp(Dictionary<string, object> result,
             ApiClient.HandlerPostReceive OnSignUp)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {
@@ -85,8 +84,7 @@ namespace Norveren.Cloud.User
         private static void OnReceiveLogIn(Dictionary<string, object> result,
             ApiClient.HandlerPostReceive OnLogIn)
         {
-            string errorMessage = string.Empty;
-            errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
+            string errorMessage = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 
             if (errorMessage != string.Empty)
             {
