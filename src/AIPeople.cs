@@ -32,7 +32,7 @@ public class AIPeople : SceneComponent
         if (SceneController.GetInstance() is MainController) {
 			_mainController = SceneController.GetInstance() as MainController;
 			_mainController.mailMan.AddListener(MailMan.EVENT_ON_BEFORE_STREET_PART_JUMP, _OnBeforeStreetPart);
-			_mainController.mailMan.AddListener(MailMan.EVENT_ON_AFTER_STREET_PART_JUMP, _OnAftereStreetPart);
+			_mainController.mailMan.AddListener(MailMan.EVENT_ON_AFTER_STREET_PART_JUMP, _OnAfterStreetPart);
 		}
 
         _treeEnumerator = new TreeEnumerator(_targetTree);
@@ -51,7 +51,7 @@ public class AIPeople : SceneComponent
     /// Only the street that was moved restarts its pedestrians; streets are matched by name, so two
     /// streets with the same name would both react.
     /// </summary>
-    private void _OnAftereStreetPart(GameEvent evt) {
+    private void _OnAfterStreetPart(GameEvent evt) {
         GameObject street = (GameObject) evt.Target;
 
         if (!_IsOwnerStreet(street)) {

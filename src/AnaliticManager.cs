@@ -19,7 +19,7 @@ public class AnaliticManager : SceneComponent
     {
         _analitic = Analitic.GetInstance();
         _controller = (MainController)SceneController.GetInstance();
-        _soundManager = SoundManager.GetInstanse();
+        _soundManager = SoundManager.GetInstance();
         _controller.AddListener(MainController.EVENT_ON_FINISHED_LEVEL, _OnFinishLevel);
         _controller.AddListener(MainController.EVENT_SHARE, _OnShare);
         _soundManager.AddListener(SoundManager.EVENT_ON_MUSIC_SWITCH, _OnMusicSwitch);

@@ -21,7 +21,7 @@ public class BouncingComponent : MonoBehaviour {
 
     Vector3 _firstArrowStartPosition = new Vector3(20f, -256f, 0);
 
-    Vector3 _secondtArrowFinishedPosition = new Vector3(-35f, -290f, 0);
+    Vector3 _secondArrowFinishedPosition = new Vector3(-35f, -290f, 0);
 
     Vector3 _secondArrowStartPosition = new Vector3(-20f, -290f, 0);
 	
@@ -32,7 +32,7 @@ public class BouncingComponent : MonoBehaviour {
         TweenPosition.Begin(_firstStepArrow, ARROW_MOVE_DURATION, _firstArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveFirstArrow));
 
         // The second arrow swings between x -20 and x -35 at y -290, mirroring the first arrow.
-        TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondtArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveSecondArrow));
+        TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveSecondArrow));
 
          
     }
@@ -59,6 +59,6 @@ public class BouncingComponent : MonoBehaviour {
 
     void _OnStartMoveSecondArrow()
     {
-        TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondtArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveSecondArrow));
+        TweenPosition.Begin(_secondStepArrow, ARROW_MOVE_DURATION, _secondArrowFinishedPosition).AddOnFinished(new EventDelegate.Callback(_OnFinishedMoveSecondArrow));
     }
 }

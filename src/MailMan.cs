@@ -92,12 +92,12 @@ public class MailMan : SceneComponent
         }
     }
 
-	public void SetDefaulVelocity ()
+	public void SetDefaultVelocity ()
 	{
 		velocity = DEFAULT_VELOCITY;
 	}
 
-	public void SmoothDecreasVelocityToDefault ()
+	public void SmoothDecreaseVelocityToDefault ()
     {
         // Update clears the flag once the speed is back at default, so later speed gains stay.
         _isTimeToDecreaseVelocity = true;

@@ -124,7 +124,7 @@ public class MainController : Controller
 		_shareFacebookComponent = GetComponent<ShareFacebookComponent>();
 		Application.targetFrameRate = 60;
 		
-		_soundManager = SoundManager.GetInstanse();
+		_soundManager = SoundManager.GetInstance();
 		_soundManager.StopSound();
 		_soundManager.ProceedMusic();
 		_gameCenter = GetComponent<GameCenterComponent>();
@@ -312,7 +312,7 @@ public class MainController : Controller
 		// Level completion goes straight to the end screen; the car is slowed gradually instead of
 		// being stopped.
 		StartCoroutine(_HandleGameOver(0f, true));
-		mailMan.SmoothDecreasVelocityToDefault();
+		mailMan.SmoothDecreaseVelocityToDefault();
 	}
 
 	private void _OnNearFinish (GameEvent evnt)
@@ -377,7 +377,7 @@ public class MainController : Controller
 
 	private void _OnPassMiddleVelocity(GameEvent evt)
 	{
-		randomGameItemComponent.SetMinimalStepGameItem(RandomGameItem.MINAMAL_STEP_GAME_ITEM);
+		randomGameItemComponent.SetMinimalStepGameItem(RandomGameItem.MINIMAL_STEP_GAME_ITEM);
 	}
 
 	/// <summary>
@@ -622,12 +622,12 @@ public class MainController : Controller
 
 	private void ResetMailManVelocity()
 	{
-		mailMan.SetDefaulVelocity();
+		mailMan.SetDefaultVelocity();
 	}
 
-	private void _SetGameOverScoresLabels(bool isLevelComleted)
+	private void _SetGameOverScoresLabels(bool isLevelCompleted)
 	{
-		if(isLevelComleted)
+		if(isLevelCompleted)
 		{
 			// On level completion the paper objects are destroyed, not just hidden, since the
 			// scene is reloaded afterwards.
@@ -639,9 +639,9 @@ public class MainController : Controller
 		_ShowContinueWindow();
 
 		// The best score is saved and reported only when beaten strictly; ties are not reported.
-		int bestScrore = PlayerPrefs.GetInt("BestScore",0);
+		int bestScore = PlayerPrefs.GetInt("BestScore",0);
 		
-		if (_currentScore > bestScrore)
+		if (_currentScore > bestScore)
 		{
 			PlayerPrefs.SetInt("BestScore", _currentScore);
 			_OnBestScoreArchive(_currentScore);
@@ -651,11 +651,11 @@ public class MainController : Controller
 
 	private void _ShowLevelCompletedWindow ()
 	{
-		int bestScrore = PlayerPrefs.GetInt("BestScore",0);
+		int bestScore = PlayerPrefs.GetInt("BestScore",0);
 		
 		UILabel mailmanLabel = _levelCompletedWindow.transform.FindChild("MailManLabel").GetComponent<UILabel>();
 		
-		if (_currentScore > bestScrore)
+		if (_currentScore > bestScore)
 		{
 			PlayerPrefs.SetInt("BestScore", _currentScore);
 			_OnBestScoreArchive(_currentScore);

@@ -2,17 +2,17 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Places STARED_GAME_ITEM_COUNT items ahead of startTransformLeft, each a random step further
+/// Places START_GAME_ITEM_COUNT items ahead of startTransformLeft, each a random step further
 /// along x and on a random side. When the mail man leaves an item, that item is moved ahead of the
 /// furthest one.
 /// </summary>
 public class RandomGameItem : Norveren.SceneController
 {
-    private const int STARED_GAME_ITEM_COUNT = 8;
+    private const int START_GAME_ITEM_COUNT = 8;
 
     public const int MAXIMAL_STEP_GAME_ITEM_BOX = 25;
 
-    public const int MINAMAL_STEP_GAME_ITEM = 15;
+    public const int MINIMAL_STEP_GAME_ITEM = 15;
 
     public Transform startTransformLeft;
 
@@ -32,7 +32,7 @@ public class RandomGameItem : Norveren.SceneController
 
     private GameObject _gameItem;
 
-    private int midlStepGAmeItem = 20;
+    private int _minimalStepGameItem = 20;
 
     private int _index = 1;
 
@@ -65,7 +65,7 @@ public class RandomGameItem : Norveren.SceneController
     /// </summary>
     public void SetMinimalStepGameItem(int step)
     {
-        midlStepGAmeItem = step;
+        _minimalStepGameItem = step;
     }
 
     public void CalculatePositionForRespawnGameItem(GameObject gameItemObj)
@@ -73,7 +73,7 @@ public class RandomGameItem : Norveren.SceneController
         // Random.Range with ints excludes the max, so with the default 20 the step is 20 to 24.
         // _lastPosition is shared with the start spawn, so a respawned item always lands beyond
         // every other item.
-        _lastPosition += Random.Range(midlStepGAmeItem, MAXIMAL_STEP_GAME_ITEM_BOX) * Vector3.right;
+        _lastPosition += Random.Range(_minimalStepGameItem, MAXIMAL_STEP_GAME_ITEM_BOX) * Vector3.right;
         GameItem gameItem = gameItemObj.GetComponent<GameItem>();
         if (_sideGameItem == SideGameItem.Left)
         {
@@ -104,7 +104,7 @@ public class RandomGameItem : Norveren.SceneController
         _mainController.AddGameItem(gameItemGameObject.GetComponent<GameItem>());
 
         Transform gameItemTransform = gameItemGameObject.transform;
-        _lastPosition += Random.Range(midlStepGAmeItem, MAXIMAL_STEP_GAME_ITEM_BOX) * Vector3.right;
+        _lastPosition += Random.Range(_minimalStepGameItem, MAXIMAL_STEP_GAME_ITEM_BOX) * Vector3.right;
         if (_sideGameItem == SideGameItem.Left)
         {
             gameItemTransform.position = _lastPosition;
@@ -145,7 +145,7 @@ public class RandomGameItem : Norveren.SceneController
 
     private void _SpawnGameItemsForStartGame()
     {
-        for (int i = 0; i < STARED_GAME_ITEM_COUNT; i++)
+        for (int i = 0; i < START_GAME_ITEM_COUNT; i++)
         {
             _RandomSwitchSide();
             _SpawnGameItemStart();

@@ -27,7 +27,7 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
 
     private SwiperComponent _swiperComponent;
 
-    private bool _isWhaitingForClick = true;
+    private bool _isWaitingForClick = true;
 
     private  event Action _OnClick;
 
@@ -43,8 +43,8 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
     {
         _controller = (MainController)MainController.GetInstance();
         _swiperComponent = _controller.GetComponent<SwiperComponent>();
-        _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_LEFT, _OnSwipe);
-        _swiperComponent.GetSwipeDetecor().AddListener(SwipeDetector.EVENT_ON_SWIPE_RIGHT, _OnSwipe);
+        _swiperComponent.GetSwipeDetector().AddListener(SwipeDetector.EVENT_ON_SWIPE_LEFT, _OnSwipe);
+        _swiperComponent.GetSwipeDetector().AddListener(SwipeDetector.EVENT_ON_SWIPE_RIGHT, _OnSwipe);
         // Swiping stays off until step two, which is when _stepTwoLabel is set for _OnSwipe to
         // use.
         _swiperComponent.enabled = false;

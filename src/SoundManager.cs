@@ -60,7 +60,7 @@ public class SoundManager : SceneComponent
         GetComponent<AudioSource>().clip = newClip;
     }
     
-    public static SoundManager GetInstanse() {
+    public static SoundManager GetInstance() {
         return instance;
     }
 

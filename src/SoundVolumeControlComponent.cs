@@ -11,12 +11,12 @@ public class SoundVolumeControlComponent : SceneComponent {
 						_SetVolume();
 				}
 
-				SoundManager.GetInstanse().AddListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
+				SoundManager.GetInstance().AddListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
 		}
 
 		void OnDestroy() 
 		{
-				SoundManager.GetInstanse().RemoveListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
+				SoundManager.GetInstance().RemoveListener(SoundManager.ON_CHANGE_SOUND_VOLUME, _OnChangeSound);
 		}
 
 		private void _OnChangeSound(GameEvent evt) {
@@ -29,7 +29,7 @@ public class SoundVolumeControlComponent : SceneComponent {
 
 		private void _SetVolume() {
 				if (_IsAudioSourceComponentExist()) {
-						GetComponent<AudioSource>().volume = SoundManager.GetInstanse().soundsVolume;
+						GetComponent<AudioSource>().volume = SoundManager.GetInstance().soundsVolume;
 				}
 		}
 

@@ -233,7 +233,7 @@ public class SwiperComponent : SceneComponent
         return currentValue > (CENTER_SIDE_ROAD + TRESHHOLD_SWERVE) && currentValue < (LEFT_SIDE_ROAD - TRESHHOLD_SWERVE);
     }
 
-    public SwipeDetector GetSwipeDetecor()
+    public SwipeDetector GetSwipeDetector()
     {
         return _swipeDetector;
     }

@@ -9,7 +9,7 @@ namespace Game
         public const string APP_LINK_ITUNES_CENTER = "http://vk.cc/4qqb4O";
 
         public const string APP_LINK_PICTURE_GOOGLE_PLAY = "http://share.example/share_photo_landscape.png";
-        public const string APP_LINK__PICTURE_ITUNES_CENTER = "http://share.example/share_photo_landscape.png";
+        public const string APP_LINK_PICTURE_ITUNES_CENTER = "http://share.example/share_photo_landscape.png";
 
         public const string GOOGLE_ANALYTICS_CODE_ANDROID = "YOUR_GOOGLE_ANALYTICS_TRACKING_ID";
         public const string GOOGLE_ANALYTICS_CODE_IOS = "YOUR_GOOGLE_ANALYTICS_TRACKING_ID";

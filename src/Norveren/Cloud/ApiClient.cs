@@ -60,7 +60,7 @@ namespace Norveren.Cloud
 
 				public string GetErrorMessageFromResponce(Dictionary<string, object> result)
 				{
-						return _HasPacketError(result);
+						return _GetPacketErrorMessage(result);
 				}
 
 				private bool _IsSidExist()
@@ -210,7 +210,7 @@ namespace Norveren.Cloud
 						return GetMd5Hash(dataForMd5);
 				}
 
-				public string _HasPacketError(Dictionary<string, object> packet)
+				public string _GetPacketErrorMessage(Dictionary<string, object> packet)
 				{
 						string resultMessage = string.Empty;
 
@@ -223,7 +223,7 @@ namespace Norveren.Cloud
 						return resultMessage + " :" + message;
 				}
 
-				public bool HasPackettError(Dictionary<string, object> packet)
+				public bool HasPacketError(Dictionary<string, object> packet)
 				{
 						if (!packet.ContainsKey("error")) return false;
 							

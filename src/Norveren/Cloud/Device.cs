@@ -57,10 +57,10 @@ namespace Norveren.Cloud
 
 				
 						string url = ApiClient.SERVER_URL + "/user/" + _user.GetId() + "/device/unregister/";
-						App.Api(url, parameters, _OnUnReceiveRegisterer, OnUnRegisterer);
+						App.Api(url, parameters, _OnReceiveUnRegisterer, OnUnRegisterer);
 				}
 
-				private void _OnUnReceiveRegisterer(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnUnRegisterer)
+				private void _OnReceiveUnRegisterer(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnUnRegisterer)
 				{
 						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 						
@@ -86,11 +86,11 @@ namespace Norveren.Cloud
 						parameters.Add("token", _user.GetToken());
 
 						var url = ApiClient.SERVER_URL + "/user/" + _user.GetId() + "/push/add/";
-						App.Api(url, parameters, _OnUnReceivePush, OnPush);
+						App.Api(url, parameters, _OnReceivePush, OnPush);
 				}
 
 
-				private void _OnUnReceivePush(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnPush)
+				private void _OnReceivePush(Dictionary<string, object> result, ApiClient.HandlerPostReceive OnPush)
 				{
 						string message = App.GetInstance().GetApiClient().GetErrorMessageFromResponce(result);
 						

@@ -47,8 +47,8 @@ namespace Norveren.Cloud
 						List<object> values = (List<object>) result["values"];
 
 						foreach (object value in values){
-								var valueDictionery = (Dictionary<string, object>) value;
-								listDictionaries.Add(valueDictionery);
+								var valueDictionary = (Dictionary<string, object>) value;
+								listDictionaries.Add(valueDictionary);
 						}
 
 						_listDictionaries = listDictionaries;

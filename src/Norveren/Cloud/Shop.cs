@@ -55,7 +55,7 @@ namespace Norveren.Cloud
 								return;
 						}
 			
-						List<Product> whithdrawList = new List<Product>();
+						List<Product> productList = new List<Product>();
 		
 
 						List<object> values = (List<object>) result["items"];
@@ -75,10 +75,10 @@ namespace Norveren.Cloud
 								product.withdrow = (Dictionary<string, object>)valueObject["withdraw"];
 								product.need = (Dictionary<string, object>)valueObject["need"];
 									
-								whithdrawList.Add(product);
+								productList.Add(product);
 						}
 
-						OnPostReceive(whithdrawList);
+						OnPostReceive(productList);
 				}
 
 

@@ -62,9 +62,9 @@ namespace Norveren.Cloud.User
             }
 
             List<InfoFriend> ret = new List<InfoFriend>();
-            List<object> freinds = (List<object>)result["friends"];
+            List<object> friends = (List<object>)result["friends"];
 
-            foreach (object itemFriend in freinds)
+            foreach (object itemFriend in friends)
             {
                 Dictionary<string, object> friend = (Dictionary<string, object>)itemFriend;
 

@@ -86,9 +86,9 @@ namespace Norveren.Cloud.User
             }
         }
 
-        private bool _IsAllRequestCompleted(int countTotalRequest, int countCompletedReqest)
+        private bool _IsAllRequestCompleted(int countTotalRequest, int countCompletedRequest)
         {
-            return countTotalRequest == countCompletedReqest;
+            return countTotalRequest == countCompletedRequest;
         }
 
         // обновлениe
