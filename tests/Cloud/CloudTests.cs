@@ -274,6 +274,24 @@ public class CloudTests : IDisposable
 		model.CloseConnection();
 		Thread.Sleep(100);
 
+		// A chunk that ends inside the next message: that message's start waits for its end.
+		var peer = new TcpListener(IPAddress.Loopback, 0);
+		peer.Start();
+		var split = new DefaultModel();
+		var texts = new List<string>();
+		split.AddListener("OnReceive", e => texts.Add((string)e.Target));
+		split.Connect("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port);
+		using (TcpClient client = peer.AcceptTcpClient())
+		{
+			client.GetStream().Write(System.Text.Encoding.UTF8.GetBytes("first^sec"));
+			Assert.True(Pump(() => texts.Count == 1));
+			client.GetStream().Write(System.Text.Encoding.UTF8.GetBytes("ond^"));
+			Assert.True(Pump(() => texts.Count == 2));
+		}
+		Assert.Equal(new[] { "first^", "second^" }, texts);
+		split.CloseConnection();
+		peer.Stop();
+
 		var refused = new DefaultModel();
 		bool refusedConnected = false;
 		refused.AddListener("OnConnect", e => refusedConnected = true);

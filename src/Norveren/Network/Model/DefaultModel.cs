@@ -99,7 +99,10 @@ namespace Norveren.Network.Model
                 return;
             }
 
-            _receivedText = string.Empty;
+            // Text after the last separator is the start of the next message.
+            int end = receiveResult.LastIndexOf(SEPARATOR, StringComparison.Ordinal) + SEPARATOR.Length;
+            _receivedText = receiveResult.Substring(end);
+            receiveResult = receiveResult.Substring(0, end);
 
             Debug.Log("DefaultModel::OnReceive [" + receiveResult + "]");
 
