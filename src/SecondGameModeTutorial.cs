@@ -127,6 +127,11 @@ public class SecondGameModeTutorial : Norveren.SceneComponent
 
     private void _OnSwipe(Norveren.Event.GameEvent evnt)
     {
+        if (_controller.IsGamePaused())
+        {
+            return;
+        }
+
         _stepTwoLabel.SetActive(false);
         Time.timeScale = 1;
         // Only the key's presence is checked later, so an empty value is enough.

@@ -49,6 +49,13 @@ public class SecondModeTests
 			play.Do("swipe left");
 			play.Do("frames 20");
 			Assert.Equal("left", Commands.Lane(play.Van.transform.localPosition.z));
+			// A swipe while paused leaves the round frozen.
+			play.Do("click PauseButton");
+			float x = play.Van.transform.position.x;
+			play.Do("swipe right");
+			play.Do("frames 20");
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(x, play.Van.transform.position.x);
 		}
 	}
 
