@@ -127,7 +127,14 @@ namespace Norveren.Network.Model
 
             Debug.Log("DefaultModel::_StartReceiving");
 
-            _socket.BeginReceive(bytesToReceive, 0, bytesToReceive.Length, SocketFlags.None, this.OnReceive, null);
+            // CloseConnection, on the main thread, may close the socket after the check above.
+            try
+            {
+                _socket.BeginReceive(bytesToReceive, 0, bytesToReceive.Length, SocketFlags.None, this.OnReceive, null);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         public void SendMessage(string message)
