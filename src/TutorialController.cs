@@ -217,7 +217,7 @@ public class TutorialController : Controller
 
     void _OnGameOver()
     {
-        Dispatch("on_finished_level", new Norveren.Event.GameEvent());
+        Dispatch(MainController.EVENT_ON_FINISHED_LEVEL, new Norveren.Event.GameEvent());
     }
 
     public void AddScore()
